@@ -1,0 +1,7 @@
+namespace Highway.Desktop.Pages;
+/// <summary>
+/// Has no members.
+/// </summary>
+public class IpAddressComparer
+{
+}

@@ -1,0 +1,105 @@
+using Highway.Common.NetIO;
+using Highway.Common.NetworkState;
+using Highway.Common.SystemReaders;
+using Highway.Windows.Utilities;
+using Microsoft.Extensions.Logging;
+using Microsoft.Win32;
+
+namespace Highway.Windows;
+
+public class WindowsFilterCheck : FilterCheckBase
+{
+    private PipeClient                  r;
+    private const   string              InternetSettings      = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings";
+    private const   string              MapleLeaf2Settings    = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\MapleLeaf";
+    private const   string              MapleLeaf3Settings    = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\MapleLeaf";
+    /// <summary>
+    /// Each read opens a new registry handle; nothing is cached between calls.
+    /// </summary>
+    private static  RegistryKey?        CurrentUserKey        => Registry.CurrentUser.OpenSubKey(InternetSettings);
+    private static  RegistryKey?        LocalMachineKey       => Registry.LocalMachine.OpenSubKey(InternetSettings);
+    /// <summary>
+    /// The WOW6432Node uninstall key is tried first, then the native one.
+    /// </summary>
+    private static  RegistryKey?        MapleLeafSettings     => Registry.LocalMachine.OpenSubKey(MapleLeaf2Settings) ?? Registry.LocalMachine.OpenSubKey(MapleLeaf3Settings);
+    private static  bool                SystemWideProxyEnforced
+    {
+        get
+        {
+            // A ProxySettingsPerUser value of 0 makes the machine-wide settings apply. A missing
+            // or non-integer value keeps per-user settings.
+            object? oEnforcedProxySettings = LocalMachineKey?.GetValue("ProxySettingsPerUser");
+            if (oEnforcedProxySettings is int enforcedProxySettings)
+            {
+                return enforcedProxySettings == 0;
+            }
+            return false;
+        }
+    }
+    
+    public          WindowsFilterCheck(IPingClient pingClient, ITcpClient tcpClient, IHttpClient httpClient, PipeClient pipeClient, ILogger<LazyReaderBase<FilterStatus>> logger) : base(pingClient, tcpClient, httpClient, logger)
+    {
+        r = pipeClient;
+    }
+
+    private static  string?         GetProxyServer(RegistryKey baseKey)
+    {
+        // A PAC URL takes precedence over a manual proxy, even when ProxyEnable is 0.
+        string? autoConfigUrl = baseKey.GetValue("AutoConfigURL") as string;
+        if (autoConfigUrl != null) return autoConfigUrl;
+
+        object? oProxyEnable = baseKey.GetValue("ProxyEnable");
+        if (oProxyEnable is int proxyEnable && proxyEnable == 1)
+        {
+            return baseKey.GetValue("ProxyServer") as string;
+        }
+
+        return null;
+    }
+    /// <summary>
+    /// The key is assumed to exist; if it cannot be opened, the null-forgiving dereference throws.
+    /// </summary>
+    private static  string?         ProxyServer           => SystemWideProxyEnforced ? GetProxyServer(LocalMachineKey!) : GetProxyServer(CurrentUserKey!);
+    private string?                 MapleLeafDisplayName  => MapleLeafSettings?.GetValue("DisplayName") as string;
+    private Version?                MapleLeafVersion      => MapleLeafSettings?.GetValue("DisplayVersion") is string displayVersion && Version.TryParse(displayVersion, out Version? version) ? version : null;
+    private static readonly Version CurrentMlVersion      = Version.Parse("3.0.3");
+
+    private static string MakeCanonical(string uri)
+    {
+        return uri.StartsWith("http") ? uri : $"https://{uri}";
+    }
+
+    protected override Uri?                       SystemProxyUrl  => string.IsNullOrEmpty(ProxyServer) ? null : new UriBuilder(MakeCanonical(ProxyServer)).Uri;
+    protected override async Task<ProxyRedirectorCheckResult> CheckProxyRedirector()
+    {
+        if (MapleLeafSettings == null)
+        {
+            return new ProxyRedirectorCheckResult(ProxyRedirectorStatus.NotPresent, null, null);
+        }
+
+        // A null version compares false, so a DisplayVersion that is missing or unparsable skips
+        // the Obsolete result and goes on to the pipe check.
+        if (MapleLeafVersion < CurrentMlVersion)
+        {
+            return new ProxyRedirectorCheckResult(ProxyRedirectorStatus.Obsolete, MapleLeafDisplayName, null);
+        }
+
+        PipeData mlData;
+        try
+        {
+            // Both steps wait up to 4000, and a timeout surfaces as OperationCanceledException.
+            // The client is disposed after one exchange, so later calls use a disposed client.
+            await r.StartAsync(4000);
+            mlData = await r.SendMessageAsync(PipeMessage.HighwayRequest, new [] {PipeMessage.HighwayResponse}, 4000);
+            await r.StopAsync();
+            await r.DisposeAsync();
+        }
+        catch (OperationCanceledException)
+        {
+            Logger.LogWarning("Connection attempt to MapleLeaf server timed out.");
+            return new ProxyRedirectorCheckResult(ProxyRedirectorStatus.Timeout, MapleLeafDisplayName, null);
+        }
+        Uri uri = new ($"https://{mlData.Modifier1}:{mlData.Modifier2}");
+        return new ProxyRedirectorCheckResult(ProxyRedirectorStatus.Present, MapleLeafDisplayName, uri);
+    }
+}

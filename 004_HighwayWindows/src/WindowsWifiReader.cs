@@ -1,0 +1,85 @@
+using System.ServiceProcess;
+using Highway.Common.SystemReaders;
+using ManagedNativeWifi;
+using Microsoft.Extensions.Logging;
+
+namespace Highway.Windows;
+
+public class WindowsWifiReader : WifiReader
+{
+    private ILogger<WindowsWifiReader> typedLogger;
+
+    protected override SystemWiFiState Read()
+    {
+        try
+        {
+            // A missing or stopped WLAN service is reported as None, meaning no Wi-Fi, rather than
+            // as an error.
+            ServiceController? wlanSvc = ServiceController.GetServices().FirstOrDefault(x => x.ServiceName.Equals("wlansvc", StringComparison.CurrentCultureIgnoreCase));
+            if (wlanSvc == null)
+            {
+                Logger.LogInformation("This device does not support WiFi. Windows service WLANSVC not found.");
+                return SystemWiFiState.None;
+            }
+
+            if (wlanSvc.Status != ServiceControllerStatus.Running)
+            {
+                Logger.LogInformation("This device does not support WiFi. Windows service WLANSVC not running.");
+                return SystemWiFiState.None;
+            }
+        }
+        catch (InvalidOperationException e)
+        {
+            Logger.LogError(e, "Unknown error during attempt to read system WiFi state");
+            return SystemWiFiState.None;
+        }
+
+        try
+        {
+            // The three reads are materialized with ToArray so that an access failure is thrown
+            // inside this try block.
+            var interfaces = NativeWifi.EnumerateInterfaceConnections().Select(MapInfo).ToArray();
+            var profiles = NativeWifi.EnumerateProfiles().Select(MapProfile).ToArray();
+            var networks = NativeWifi.EnumerateAvailableNetworkSsids().Select(MapSsid).ToArray();
+
+            return new SystemWiFiState(ConnectionInfo: interfaces, Profiles: profiles, VisibleNetworks: networks);
+        }
+        catch (UnauthorizedAccessException e) when (IsLocationApiAccessException(e))
+        {
+            Logger.LogError("This device supports WiFi but access to the Location APIs is denied.");
+            return SystemWiFiState.AccessDenied;
+        }
+    }
+    
+    private ConnectionInfo MapInfo(InterfaceConnectionInfo info)
+    {
+        typedLogger.LogDebug("Interface connection: Id: {id} Radio On: {radioOn} Connected: {connected} Profile Name: {profileName}", info.Id, info.IsRadioOn, info.IsConnected, info.ProfileName);
+        return new ConnectionInfo(InterfaceId: ToWinUuid(info.Id), IsRadioOn: info.IsRadioOn, IsConnected: info.IsConnected, ProfileName: info.ProfileName);
+    }
+
+    private static string ToWinUuid(Guid id)
+    {
+        // The GUID is wrapped in braces and upper-cased to match the registry interface-id form,
+        // for example "{0A1B...}".
+        return $"{{{id}}}".ToUpper();
+    }
+
+    private WifiProfile MapProfile(ProfilePack pp)
+    {
+        typedLogger.LogDebug("Wi-Fi profile: Name: {name} SSID: {ssid}", pp.Name, pp.Document.Ssid);
+        return new WifiProfile(Name: pp.Name, Ssid: MapSsid(pp.Document.Ssid));
+    }
+
+    private Ssid MapSsid(NetworkIdentifier netId)
+    {
+        typedLogger.LogDebug("Network identifier (SSID): {ssid}", netId);
+        return new Ssid(netId.ToString());
+    }
+
+    private static bool IsLocationApiAccessException(UnauthorizedAccessException accessException)
+    {
+        // The low byte 5 of the HRESULT is the access-denied code. Requiring the throwing method
+        // to be CheckResult limits this to failures raised by the native Wi-Fi call.
+        return (accessException.HResult & 0xFF) == 5 && accessException.TargetSite?.Name == "CheckResult";
+    }
+}
