@@ -12,6 +12,8 @@ public record WifiNicConnection(
 
     public bool? RadioOn => WiFiConnection?.RadioOn;
 
+    public override string NetworkName => WiFiConnection?.ConnectedWiFiProfile?.NetworkSSID ?? base.NetworkName;
+
     /// <summary>
     /// A known Wi-Fi connection decides this by whether it has a connected profile; otherwise the
     /// base NIC rule applies.

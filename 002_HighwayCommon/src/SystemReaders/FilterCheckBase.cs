@@ -48,8 +48,8 @@ namespace Highway.Common.SystemReaders
             // Any socket outcome other than Success is still reported as a running proxy, only
             // with a different status.
             var tcpResult = (await _tcpClient.CheckSocket(SystemProxyUrl.Host, (ushort)SystemProxyUrl.Port, 4000)) is SocketTest.Success
-                ? SystemProxyStatus.RunningPreConnection
-                : SystemProxyStatus.RunningPostConnection;
+                ? SystemProxyStatus.Reachable
+                : SystemProxyStatus.Down;
 
             return new SystemProxyCheckResult(tcpResult, SystemProxyUrl);
         }

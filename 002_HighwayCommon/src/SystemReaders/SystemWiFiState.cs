@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Highway.Data;
 using Microsoft.Extensions.Logging;
 
 namespace Highway.Common.SystemReaders;

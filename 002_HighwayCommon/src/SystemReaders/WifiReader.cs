@@ -1,6 +1,4 @@
 using Highway.Common.NetworkState;
-using Highway.Common.SystemReaders.Models;
-using Highway.Common.SystemReaders.OsxReaders;
 using Highway.Common.Utilities;
 using Microsoft.Extensions.Logging;
 using System.ComponentModel.DataAnnotations;
