@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Logging;
-using Highway.Updater.Helper;
 
 namespace Highway.Updater;
 

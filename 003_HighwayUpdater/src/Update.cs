@@ -1,0 +1,4 @@
+namespace Highway.Updater;
+
+/// <summary> A downloaded updater executable and the version it installs. </summary>
+public record Update(string Path, Version Version);

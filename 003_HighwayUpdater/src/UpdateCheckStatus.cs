@@ -1,0 +1,9 @@
+namespace Highway.Updater;
+
+public enum UpdateCheckStatus
+{
+    Pending,
+    UpdateAvailable,
+    NoUpdate,
+    Failed,
+}
