@@ -74,14 +74,14 @@ public class WindowsFilterCheck : FilterCheckBase
     {
         if (MapleLeafSettings == null)
         {
-            return new ProxyRedirectorCheckResult(ProxyRedirectorStatus.NotPresent, null, null);
+            return new ProxyRedirectorCheckResult(ProxyRedirectorStatus.NotInstalled, null, null);
         }
 
         // A null version compares false, so a DisplayVersion that is missing or unparsable skips
         // the Obsolete result and goes on to the pipe check.
         if (MapleLeafVersion < CurrentMlVersion)
         {
-            return new ProxyRedirectorCheckResult(ProxyRedirectorStatus.Obsolete, MapleLeafDisplayName, null);
+            return new ProxyRedirectorCheckResult(ProxyRedirectorStatus.UpgradeAvailable, MapleLeafDisplayName, null);
         }
 
         PipeData mlData;
@@ -97,9 +97,9 @@ public class WindowsFilterCheck : FilterCheckBase
         catch (OperationCanceledException)
         {
             Logger.LogWarning("Connection attempt to MapleLeaf server timed out.");
-            return new ProxyRedirectorCheckResult(ProxyRedirectorStatus.Timeout, MapleLeafDisplayName, null);
+            return new ProxyRedirectorCheckResult(ProxyRedirectorStatus.NotRunning, MapleLeafDisplayName, null);
         }
         Uri uri = new ($"https://{mlData.Modifier1}:{mlData.Modifier2}");
-        return new ProxyRedirectorCheckResult(ProxyRedirectorStatus.Present, MapleLeafDisplayName, uri);
+        return new ProxyRedirectorCheckResult(ProxyRedirectorStatus.Ok, MapleLeafDisplayName, uri);
     }
 }

@@ -51,13 +51,13 @@ public class WindowsNicsReader(ILogger<WindowsNicsReader> logger) : NicsReader(l
         return new DhcpProperties(hwDhcpEnabled, apipaEnabled, ipLeaseExpire, servers);
     }
 
-    protected override bool IsPhysicalNetworkInterface(string interfaceId)
+    protected override bool IsPhysicalNetworkInterface(NetworkInterface ifc)
     {
         var cardKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\NetworkCards") ?? throw new KeyNotFoundException("Required registry key is missing");
         // Every card subkey must have a ServiceName GUID, or parsing throws. A card list that has
         // none yields false.
         IEnumerable<Guid> guids = cardKey.GetSubKeyNames().Select(k => cardKey.OpenSubKey(k)!.GetValue("ServiceName")).Select(s => (string) s!).Select(Guid.Parse);
-        return guids.Contains(Guid.Parse(interfaceId));
+        return guids.Contains(Guid.Parse(ifc.Id));
     }
 
     protected override IPAddress[] GetStaticallyAssignedDnsServers(string interfaceId)

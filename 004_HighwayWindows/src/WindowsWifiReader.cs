@@ -9,6 +9,11 @@ public class WindowsWifiReader : WifiReader
 {
     private ILogger<WindowsWifiReader> typedLogger;
 
+    public WindowsWifiReader(ILogger<WindowsWifiReader> logger) : base(logger)
+    {
+        typedLogger = logger;
+    }
+
     protected override SystemWiFiState Read()
     {
         try
@@ -42,7 +47,7 @@ public class WindowsWifiReader : WifiReader
             var profiles = NativeWifi.EnumerateProfiles().Select(MapProfile).ToArray();
             var networks = NativeWifi.EnumerateAvailableNetworkSsids().Select(MapSsid).ToArray();
 
-            return new SystemWiFiState(ConnectionInfo: interfaces, Profiles: profiles, VisibleNetworks: networks);
+            return new SystemWiFiState(InterfaceConnections: interfaces, WiFiProfiles: profiles, OtherNetworks: networks);
         }
         catch (UnauthorizedAccessException e) when (IsLocationApiAccessException(e))
         {
@@ -54,7 +59,7 @@ public class WindowsWifiReader : WifiReader
     private ConnectionInfo MapInfo(InterfaceConnectionInfo info)
     {
         typedLogger.LogDebug("Interface connection: Id: {id} Radio On: {radioOn} Connected: {connected} Profile Name: {profileName}", info.Id, info.IsRadioOn, info.IsConnected, info.ProfileName);
-        return new ConnectionInfo(InterfaceId: ToWinUuid(info.Id), IsRadioOn: info.IsRadioOn, IsConnected: info.IsConnected, ProfileName: info.ProfileName);
+        return new ConnectionInfo(InterfaceId: ToWinUuid(info.Id), RadioOn: info.IsRadioOn, Connected: info.IsConnected, ConnectedProfileName: info.ProfileName);
     }
 
     private static string ToWinUuid(Guid id)
@@ -67,7 +72,7 @@ public class WindowsWifiReader : WifiReader
     private WifiProfile MapProfile(ProfilePack pp)
     {
         typedLogger.LogDebug("Wi-Fi profile: Name: {name} SSID: {ssid}", pp.Name, pp.Document.Ssid);
-        return new WifiProfile(Name: pp.Name, Ssid: MapSsid(pp.Document.Ssid));
+        return new WifiProfile(ProfileName: pp.Name, NetworkSSID: MapSsid(pp.Document.Ssid));
     }
 
     private Ssid MapSsid(NetworkIdentifier netId)
