@@ -34,7 +34,12 @@ public class FakePingClient : IPingClient
 public class FakeHttpClient : IHttpClient
 {
     public Func<Uri, HttpResponseMessage?> Answer { get; set; } = _ => new HttpResponseMessage(HttpStatusCode.NoContent);
-    public Task<HttpResponseMessage> Get(Uri url, IDictionary<string, string>? headers = null) => Task.FromResult(Answer(url)!);
+    public IDictionary<string, string>? LastHeaders { get; private set; }
+    public Task<HttpResponseMessage> Get(Uri url, IDictionary<string, string>? headers = null)
+    {
+        LastHeaders = headers;
+        return Task.FromResult(Answer(url)!);
+    }
 }
 
 public class FakeSmtpClient : ISmtpClient
