@@ -1,5 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Highway.Common.SystemReaders;
+using Highway.HostStandIns;
 using Highway.Windows;
 using Highway.Windows.Utilities;
 using Highway.Desktop.Pages;
@@ -21,6 +22,13 @@ public static class DIContainerBootstrapping
     /// <returns>The service collection with the OS-specific dependencies added.</returns>
     public static IServiceCollection BootstrapOSSpecificDependencies(this IServiceCollection services)
     {
+        // Elsewhere than on Windows the stand-ins for the Windows host fill these slots.
+        if (!OperatingSystem.IsWindows())
+            return services
+                .AddSingleton<WifiReader, HostWifiReader>()
+                .AddSingleton<NicsReader, HostNicsReader>()
+                .AddSingleton<IFilterCheck, FilterCheckBase>();
+
         // Each reader and the pipe client is a singleton, so every consumer shares one instance
         // for the application's lifetime.
         return services
@@ -54,7 +62,6 @@ public static class DIContainerBootstrapping
                 .AsImplementedInterfaces()
                 .AddClasses(classes => classes
                 .InNamespaces("Highway.Desktop.Pages", "Highway.Desktop.Extensions")
-                .WithAttribute<CompilerGeneratedAttribute>()
                 .AssignableToAny(typeof(Window), typeof(UserControl)))
                 .AsSelf()
                 .WithTransientLifetime();

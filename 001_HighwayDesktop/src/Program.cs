@@ -6,7 +6,6 @@ using Avalonia;
 using Avalonia.ReactiveUI;
 using Highway.Updater;
 using Highway.Common;
-using Highway.Common.Bootstrapping;
 using Highway.Common.Utilities;
 using Highway.Desktop.Pages;
 using Lemon.Hosting.AvaloniauiDesktop;
@@ -56,7 +55,7 @@ namespace Highway.Desktop
 
                 // Logging is configured before the host is built, so failures while building
                 // services or starting the window still reach the log file and the catch below.
-                await ConfigureAppServices(Host.CreateApplicationBuilder()).Build().RunAvaloniauiApplication(args);
+                await ConfigureAppServices(Host.CreateApplicationBuilder(new HostApplicationBuilderSettings { ContentRootPath = AppContext.BaseDirectory })).Build().RunAvaloniauiApplication(args);
             }
             catch (Exception exception)
             {

@@ -52,7 +52,7 @@ public class InterfaceDetailsPageVm : ViewModelBase, IPageVm
     private void Run()
     {
         this.RunCommandState = RunCommandState.Running;
-        _deviceConnectivity.Refresh(pingGateways: false);
+        _deviceConnectivity.Refresh(readWifi: false);
 
         if (_deviceConnectivity.AllNics.Any())
         {

@@ -42,12 +42,12 @@ public partial class MainWindow : Window
 
             // Exception details appear only under a debugger; users get a generic prompt.
             TaskDialog.Content = Debugger.IsAttached ? $" Details: {interaction.Input}" : "Try again or report a bug to support@highway-scanner.example.";
-            TaskDialog.IconSource = this.FindResource("WarningGlyph") as IconSource;
+            TaskDialog.IconSource = this.FindResource("WarningGlyph") as FAIconSource;
 
 
             TaskDialog.Buttons =
             [
-                TaskDialogButton.CloseButton
+                FATaskDialogButton.CloseButton
             ];
 
             await TaskDialog.ShowAsync(true);
@@ -79,7 +79,7 @@ public partial class MainWindow : Window
         AppInfoBar.IsOpen = false;
     }
 
-    private void AppInfoBarClosed(InfoBar sender, InfoBarClosedEventArgs args)
+    private void AppInfoBarClosed(FAInfoBar sender, FAInfoBarClosedEventArgs args)
     {
         // Closing the bar without pressing the action button answers the pending message with
         // false.
@@ -92,12 +92,12 @@ public partial class MainWindow : Window
         // NavItems is filled from the XAML array during InitializeComponent, so it is complete by
         // load time.
         _viewModel.NavItems = new ObservableCollection<NavItemVm>(NavItems);
-        LoadPage(typeof(HomePage), new DrillInNavigationTransitionInfo());
+        LoadPage(typeof(HomePage), new FADrillInNavigationTransitionInfo());
         _settingsPageVm.CheckUpdatesBackground();
         _viewModel.LoadOptionalPagesAsync();
     }
 
-    private void OnNavigationViewItemInvoked(object? sender, NavigationViewItemInvokedEventArgs e)
+    private void OnNavigationViewItemInvoked(object? sender, FANavigationViewItemInvokedEventArgs e)
     {
         // Both main and footer items are NavItemVm, so any other type means the menu is set up
         // wrongly.
@@ -107,13 +107,13 @@ public partial class MainWindow : Window
         LoadPage(selectedNavItem.PageControl, e.RecommendedNavigationTransitionInfo);
     }
 
-    private void LoadPage(Type pageControl, NavigationTransitionInfo navTransition)
+    private void LoadPage(Type pageControl, FANavigationTransitionInfo navTransition)
     {
         // The frame keeps no cache or back stack and builds pages through the view model bound as
         // its page factory, so each navigation creates a fresh page.
         NavFrame.NavigateFromObject(
             pageControl,
-            new FrameNavigationOptions() { TransitionInfoOverride = navTransition }
+            new FAFrameNavigationOptions() { TransitionInfoOverride = navTransition }
         );
     }
 }

@@ -23,7 +23,7 @@ namespace Highway.Desktop.Pages;
 /// Builds navigation pages by resolving them from the service container and keeps the active page's
 /// view model in CurrentPageVm.
 /// </summary>
-public class MainWindowVm : ViewModelBase, INavigationPageFactory
+public class MainWindowVm : ViewModelBase, IFANavigationPageFactory
 {
     private readonly ILogger<MainWindowVm> _logger;
     private readonly IServiceProvider _serviceProvider;
@@ -148,7 +148,7 @@ public class MainWindowVm : ViewModelBase, INavigationPageFactory
             NavItemVm vm = new()
             {
                 PageControl = item.PageControlType,
-                IconSource = new FontIconSource { Glyph = item.IconFontGlyph, FontFamily = fontFamily, FontSize = item.IconFontSize },
+                IconSource = new FAFontIconSource { Glyph = item.IconFontGlyph, FontFamily = fontFamily, FontSize = item.IconFontSize },
                 Text = item.Title
             };
 
@@ -172,7 +172,7 @@ public class MainWindowVm : ViewModelBase, INavigationPageFactory
         {
             _logger.LogWarning("Loading {tab} tab timed out", item.Title);
 
-            InfoBarMsg msg = new("Plugin error", "Loading " + item.Title + " tab timed out.", "OK", InfoBarSeverity.Error);
+            InfoBarMsg msg = new("Plugin error", "Loading " + item.Title + " tab timed out.", "OK", FAInfoBarSeverity.Error);
             await Interactions.InfoBarMsg.Handle(msg);
             return false;
         }

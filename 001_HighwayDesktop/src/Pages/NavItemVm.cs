@@ -7,7 +7,7 @@ namespace Highway.Desktop.Pages;
 public class NavItemVm
 {
     public required Type PageControl { get; init; }
-    public required IconSource IconSource { get; init; }
+    public required FAIconSource IconSource { get; init; }
     public required string Text { get; init; }
     /// <summary>
     /// The header is shown unless the item turns it off.

@@ -1,5 +1,4 @@
 using Avalonia.Controls;
-using Highway.Common.Extensions;
 using Highway.Common.Utilities;
 using System.Collections;
 using System.Net;

@@ -4,17 +4,16 @@ using System.Net.NetworkInformation;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Text.RegularExpressions;
-using Highway.Common.Extensions;
 using Highway.Common.NetIO;
 using Highway.Common.NetworkState;
 using Highway.Common.Reports;
 using Highway.Common.SystemReaders;
 using Highway.Common.Utilities;
-using Highway.Desktop.DialogHost;
 using Highway.Desktop.Utilities;
 using Microsoft.Extensions.Logging;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
+using PingReply = Highway.Common.NetIO.PingReply;
 
 namespace Highway.Desktop.Pages;
 
@@ -160,9 +159,6 @@ public class NetworkScannerPageVm : ViewModelBase, IPageVm
     {
         var htmlBody = new NetworkScanReport(CurrentInterface, NetworkScanResult).RenderHtml();
 
-        var networkScannerDirectory = Path.Combine(Path.GetTempPath(), "Highway Network Scanner/Email");
-        Directory.CreateDirectory(networkScannerDirectory);
-
         var subject = $"Network Scan of {CurrentInterface.NetworkName}";
         using var mailMessage = new MailMessage("someone@example.com", "support@vendor.example", subject, subject);
         using var stream = new MemoryStream();
@@ -175,51 +171,6 @@ public class NetworkScannerPageVm : ViewModelBase, IPageVm
 
         mailMessage.Attachments.Add(new Attachment(stream, subject + ".html"));
 
-        using var smtpClient = new SmtpClient();
-        // Nothing is sent over the network: the message is written as an .eml file into the temp
-        // folder and then handed to the shell.
-        smtpClient.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory;
-        smtpClient.PickupDirectoryLocation = networkScannerDirectory;
-        smtpClient.Send(mailMessage);
-
-        // The SMTP client picks its own file name in the pickup directory, so the newest .eml by
-        // creation time is taken as the one just written. Older files left there from earlier runs
-        // are ignored by this ordering.
-        var filePath = new DirectoryInfo(networkScannerDirectory)
-            .GetFiles("*.eml")
-            .OrderByDescending(x => x.CreationTime)
-            .FirstOrDefault()
-            ?.FullName;
-
-        if (filePath is null)
-            return;
-
-        var emlContent = File.ReadAllText(filePath);
-        // The pickup-directory writer emits a From header; replacing it with X-Unsent: 1 makes
-        // mail clients open the .eml as an editable draft instead of a received message.
-        emlContent = Regex.Replace(emlContent, "From: .*?\r\n", "X-Unsent: 1\r\n");
-
-        // FileMode.Create truncates, so a shorter rewritten message leaves no trailing bytes from
-        // the old file.
-        using (var fs = File.Open(filePath, FileMode.Create))
-        using (var bw = new BinaryWriter(fs))
-        {
-            bw.Write(System.Text.Encoding.UTF8.GetBytes(emlContent));
-        }
-
-        Launch(filePath);
-    }
-
-    private static void Launch(string targetUrl)
-    {
-        var processStartInfo = new System.Diagnostics.ProcessStartInfo(targetUrl)
-        {
-            UseShellExecute = true
-        };
-        // The process handle is disposed at once; the launched application keeps running
-        // independently.
-        using (System.Diagnostics.Process.Start(processStartInfo))
-        {
-        }
+        EmailDraft.Open(mailMessage);
     }
 }

@@ -92,7 +92,7 @@ public class SettingsPageVm : ViewModelBase
 		// longer reports an update.
 		if (_updateService.IsUpdateAvailable())
 		{
-			_updateService.InstallUpdate(restart: true);
+			_updateService.InstallUpdate(relaunchAfterInstall: true);
 			_logger.LogWarning("Application shutting down now for update.");
 			// Shutdown follows the install call, which was asked to restart the app afterwards.
 			App.DesktopLifetime?.TryShutdown();
@@ -120,7 +120,7 @@ public class SettingsPageVm : ViewModelBase
 		var version = _productInfo.SemanticVersion ?? throw new Exception("Error parsing semantic version from assembly manifest.");
 
 		var displayVersion = _productInfo.InformationalVersion ?? throw new Exception("Error parsing informational version from assembly manifest.");
-		UpdateCheckResult result = await _updateService.InitializeAndCheckForUpdatesAsync(version, displayVersion);
+		UpdateCheckResult result = await _updateService.InitializeAndCheckForUpdatesAsync(version);
 		(UpdateCheckStatus status, string message) = result switch
 		{
 			UpdateCheckResult.UpdateReady update => (UpdateCheckStatus.UpdateAvailable, $"Version {update.NewVersion} is ready to be installed."),
@@ -136,7 +136,7 @@ public class SettingsPageVm : ViewModelBase
 		// update shows no info bar.
 		if (_lastCheckStatus == UpdateCheckStatus.Failed && CheckStatus == UpdateCheckStatus.NoUpdate)
 		{
-			await Interactions.InfoBarMsg.Handle(new InfoBarMsg("No update available.", $"Version {displayVersion} is already up to date.", "OK", InfoBarSeverity.Success));
+			await Interactions.InfoBarMsg.Handle(new InfoBarMsg("No update available.", $"Version {displayVersion} is already up to date.", "OK", FAInfoBarSeverity.Success));
 		}
 		if (CheckStatus == UpdateCheckStatus.UpdateAvailable)
 		{
@@ -144,7 +144,7 @@ public class SettingsPageVm : ViewModelBase
 			// the version.
 			var newVersion = (result as UpdateCheckResult.UpdateReady)?.NewVersion;
 			var install = await Interactions.InfoBarMsg.Handle(new InfoBarMsg("An update is available.", $"Would you like to install version {newVersion}?", "Install Now",
-				_lastCheckStatus == UpdateCheckStatus.Failed ? InfoBarSeverity.Success : InfoBarSeverity.Informational));
+				_lastCheckStatus == UpdateCheckStatus.Failed ? FAInfoBarSeverity.Success : FAInfoBarSeverity.Informational));
 			if (install)
 			{
 				InstallUpdate();
@@ -152,7 +152,7 @@ public class SettingsPageVm : ViewModelBase
 		}
 		else if (CheckStatus == UpdateCheckStatus.Failed)
 		{
-			var retry = await Interactions.InfoBarMsg.Handle(new InfoBarMsg("Error", UpdateStatusMessage, "Try Again", InfoBarSeverity.Warning));
+			var retry = await Interactions.InfoBarMsg.Handle(new InfoBarMsg("Error", UpdateStatusMessage, "Try Again", FAInfoBarSeverity.Warning));
 			if (retry)
 			{
 				// Recording Failed before the retry lets the retried check show a success info bar

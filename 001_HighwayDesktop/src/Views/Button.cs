@@ -2,7 +2,6 @@ using Avalonia;
 using Avalonia.Media;
 using Avalonia.Styling;
 using FluentAvalonia.UI.Controls;
-using Highway.Common.IPNetwork;
 using Highway.Desktop.Pages;
 using System;
 using System.Reactive;
@@ -58,12 +57,12 @@ namespace Highway.Desktop.Views
         /// This property can be read back as null when nothing is set, but the setter's parameter
         /// is non-nullable.
         /// </summary>
-        public static readonly AttachedProperty<IconSource?> IconSourceProperty = AvaloniaProperty.RegisterAttached<Button, Interactive, IconSource?>("IconSource", null);
+        public static readonly AttachedProperty<FAIconSource?> IconSourceProperty = AvaloniaProperty.RegisterAttached<Button, Interactive, FAIconSource?>("IconSource", null);
 
-        public static void SetIconSource(AvaloniaObject element, IconSource iconSourceValue)
+        public static void SetIconSource(AvaloniaObject element, FAIconSource iconSourceValue)
             => element.SetValue(IconSourceProperty, iconSourceValue);
 
-        public static IconSource? GetIconSource(AvaloniaObject element)
+        public static FAIconSource? GetIconSource(AvaloniaObject element)
             => element.GetValue(IconSourceProperty);
         
         /// <summary>

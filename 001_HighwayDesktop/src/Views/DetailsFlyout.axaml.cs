@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace Highway.Desktop.Views;
+
+public partial class DetailsFlyout : UserControl
+{
+    public DetailsFlyout()
+    {
+        InitializeComponent();
+    }
+}
