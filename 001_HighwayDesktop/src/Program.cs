@@ -78,7 +78,7 @@ namespace Highway.Desktop
         /// frame.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
-        private static HostApplicationBuilder ConfigureAppServices(HostApplicationBuilder builder)
+        internal static HostApplicationBuilder ConfigureAppServices(HostApplicationBuilder builder)
         {
             // Enable debug logging for Highway
             builder.Configuration["Logging:LogLevel:Highway"] = "Debug";

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Text;
 using System.Text.Json;
+using Highway.Tests.Desktop;
 using Highway.Updater;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -9,24 +10,16 @@ namespace Highway.Tests.Updater;
 
 /// <summary>
 /// Update checks through UpdateService against a loopback server on port 8040. NetworkHelper is static,
-/// so all tests that use it stay in this class and do not run in parallel.
+/// so every test that uses it is in the one collection that does not run in parallel.
 /// </summary>
+[Collection(TempFolder.Collection)]
 public class UpdateServiceTests : IDisposable
 {
     private static readonly Version CurrentVersion = new(1, 0, 0);
 
-    private readonly string? _savedTmpDir = Environment.GetEnvironmentVariable("TMPDIR");
-    private readonly string _tmpDir = Directory.CreateTempSubdirectory("highway-updater-tests-").FullName;
+    private readonly TempFolder _tempFolder = new();
 
-    public UpdateServiceTests() {
-        // Path.GetTempPath() reads TMPDIR on each call, so the download cache lands in _tmpDir.
-        Environment.SetEnvironmentVariable("TMPDIR", _tmpDir);
-    }
-
-    public void Dispose() {
-        Environment.SetEnvironmentVariable("TMPDIR", _savedTmpDir);
-        Directory.Delete(_tmpDir, true);
-    }
+    public void Dispose() => _tempFolder.Dispose();
 
     [Theory]
     [InlineData(200, """{"version":"1.0.0"}""", typeof(UpdateCheckResult.NoUpdate))]
@@ -60,62 +53,8 @@ public class UpdateServiceTests : IDisposable
     }
 
     private static async Task<UpdateCheckResult> CheckForUpdatesAsync() {
-        using var services = new ServiceCollection()
-            .AddLogging()
-            .AddTransient<IUpdaterSettings, TestSettings>()
-            .AddTransient<VersionPoster>()
-            .AddTransient<UpdateChecker>()
-            .AddTransient<DownloadManager>()
-            .AddSingleton<UpdateService>()
-            .BuildServiceProvider();
-
-        return await services.GetRequiredService<UpdateService>().InitializeAndCheckForUpdatesAsync(CurrentVersion);
-    }
-
-    private class TestSettings : IUpdaterSettings
-    {
-        public Uri BaseUrl => new("http://localhost");
-    }
-
-    /// <summary> Records posted versions, answers the latest-version request as given and serves the updater file. </summary>
-    private sealed class TestUpdateServer : IDisposable
-    {
-        private readonly HttpListener _listener = new();
-
-        public List<string?> PostedVersions { get; } = [];
-
-        public TestUpdateServer(int latestStatus, string latestBody, string? updaterFile) {
-            _listener.Prefixes.Add("http://localhost:8040/");
-            _listener.Start();
-            _ = ServeAsync(latestStatus, latestBody, updaterFile);
-        }
-
-        private async Task ServeAsync(int latestStatus, string latestBody, string? updaterFile) {
-            while (_listener.IsListening) {
-                var context = await _listener.GetContextAsync();
-                var response = context.Response;
-
-                switch (context.Request.Url!.AbsolutePath) {
-                    case "/api/version":
-                        var posted = await JsonSerializer.DeserializeAsync<JsonElement>(context.Request.InputStream);
-                        PostedVersions.Add(posted.GetProperty("version").GetString());
-                        break;
-                    case "/api/version/latest":
-                        response.StatusCode = latestStatus;
-                        await response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(latestBody));
-                        break;
-                    case "/api/updater" when updaterFile != null:
-                        await response.OutputStream.WriteAsync(await File.ReadAllBytesAsync(updaterFile));
-                        break;
-                    default:
-                        response.StatusCode = 404;
-                        break;
-                }
-
-                response.Close();
-            }
-        }
-
-        public void Dispose() => _listener.Close();
+        // UpdateService as the desktop program registers it, pointed at this machine by its setting.
+        using var host = new DesktopServices().Build();
+        return await host.Services.GetRequiredService<UpdateService>().InitializeAndCheckForUpdatesAsync(CurrentVersion);
     }
 }

@@ -1,0 +1,45 @@
+using System.Collections.Concurrent;
+using System.Reactive;
+using Highway.Common.NetIO;
+using Highway.Common.SystemReaders;
+using Highway.Desktop;
+using Highway.Desktop.Utilities;
+using Highway.Tests.Common;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+
+namespace Highway.Tests.Desktop;
+
+/// <summary>
+/// The program's own services (Program.ConfigureAppServices) with substitute network clients and
+/// interface readers, its update server setting pointed at this machine.
+/// </summary>
+public class DesktopServices : CommonServices
+{
+    static DesktopServices()
+    {
+        // What the main window does with the view models' errors and messages: here they are
+        // recorded, and no message's action button is pressed.
+        Interactions.Errors.RegisterHandler(context => { Errors.Add(context.Input); context.SetOutput(Unit.Default); });
+        Interactions.InfoBarMsg.RegisterHandler(context => { InfoBarMessages.Add(context.Input); context.SetOutput(false); });
+    }
+
+    public static ConcurrentBag<Exception> Errors { get; } = [];
+
+    public static ConcurrentBag<InfoBarMsg> InfoBarMessages { get; } = [];
+
+    public new IHost Build(Action<IServiceCollection>? configure = null)
+    {
+        var builder = Host.CreateApplicationBuilder(new HostApplicationBuilderSettings { ContentRootPath = AppContext.BaseDirectory });
+        builder.Configuration["Updater:BaseUrl"] = "http://localhost";
+        Program.ConfigureAppServices(builder).Services
+            .AddSingleton<IPingClient>(Ping)
+            .AddSingleton<IHttpClient>(Http)
+            .AddSingleton<ISmtpClient>(Smtp)
+            .AddSingleton<ITcpClient>(Tcp)
+            .AddSingleton<NicsReader, FakeNicsReader>()
+            .AddSingleton<WifiReader, FakeWifiReader>();
+        configure?.Invoke(builder.Services);
+        return builder.Build();
+    }
+}

@@ -1,0 +1,63 @@
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Reactive.Linq;
+using Highway.Common.NetIO;
+using Highway.Common.SystemReaders;
+using Highway.Desktop.Pages;
+using Highway.Tests.Common;
+using Microsoft.Extensions.DependencyInjection;
+using PingReply = Highway.Common.NetIO.PingReply;
+
+namespace Highway.Tests.Desktop;
+
+[Collection(TempFolder.Collection)]
+public class NetworkScannerPageVmTests
+{
+    [Fact]
+    public async Task RunScansTheFirstConnectedInterfaceAndEmailReportWritesTheDraft()
+    {
+        using var temp = new TempFolder();
+        var services = new DesktopServices();
+        services.Ping.Ping = address => address.ToString() is "10.0.0.1" or "10.0.0.6"
+            ? new PingReply(address, IPStatus.Success, 3)
+            : new PingReply(address, IPStatus.DestinationHostUnreachable, null);
+        services.Ping.Mac = _ => PhysicalAddress.Parse("00-11-22-33-44-66");
+        services.Ping.Resolve = name => new DnsLookup.Success(new IPHostEntry { HostName = name == "10.0.0.6" ? "gateway.lan" : "me.lan" });
+        using var host = services.Build();
+        var page = host.Services.GetRequiredService<NetworkScannerPageVm>();
+
+        await page.RunCommand.Execute();
+
+        Assert.Equal(RunCommandState.Completed, page.RunCommandState);
+        Assert.Equal("eth0", page.NetworkName);
+        Assert.Equal(["Interface name:", "This device:", "Default gateway", "DNS server(s)"], page.NetworkDetails.Select(r => r.DetailItem));
+        Assert.Equal([new NetworkIpAddressItem(IPAddress.Parse("10.0.0.1"), 3, "00:11:22:33:44:66", "me.lan", true, false),
+                new NetworkIpAddressItem(IPAddress.Parse("10.0.0.6"), 3, "00:11:22:33:44:66", "gateway.lan", false, false)],
+            page.NetworkIpAddressItems);
+        Assert.True(page.ShowEmailReportButton);
+
+        await page.EmailReportCommand.Execute().Catch(Observable.Empty<System.Reactive.Unit>());
+        var draft = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(temp.Path, "Highway Network Scanner/Email"), "*.eml")));
+        Assert.Contains("X-Unsent: 1", draft);
+        Assert.DoesNotContain("From:", draft);
+        Assert.Contains("Subject: Network Scan of eth0", draft);
+        Assert.Contains("name=\"Network Scan of eth0.html\"", draft);
+    }
+
+    [Fact]
+    public void WithoutAnIPv4NetworkRunIsDisabled()
+    {
+        using var host = new DesktopServices().Build();
+        var nics = (FakeNicsReader)host.Services.GetRequiredService<NicsReader>();
+
+        nics.Nics = [TestNics.Ethernet(status: OperationalStatus.Down)];
+        var offline = host.Services.GetRequiredService<NetworkScannerPageVm>();
+        nics.Nics = [TestNics.Ethernet() with { SupportsIPv4 = false, SupportsIPv6 = true }];
+        var ipv6Only = host.Services.GetRequiredService<NetworkScannerPageVm>();
+
+        Assert.Equal(RunCommandState.NoNetwork, offline.RunCommandState);
+        Assert.Equal(RunCommandState.IPv6NotSupported, ipv6Only.RunCommandState);
+        Assert.False(offline.RunCommand.CanExecute.FirstAsync().Wait());
+        Assert.False(ipv6Only.RunCommand.CanExecute.FirstAsync().Wait());
+    }
+}
