@@ -36,7 +36,8 @@ public class NetworkScannerPageVmTests
             page.NetworkIpAddressItems);
         Assert.True(page.ShowEmailReportButton);
 
-        await page.EmailReportCommand.Execute().Catch(Observable.Empty<System.Reactive.Unit>());
+        // Opening the draft may fail where no program opens .eml files; the draft is written first.
+        await page.EmailReportCommand.Execute().Catch(Observable.Return(System.Reactive.Unit.Default));
         var draft = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(temp.Path, "Highway Network Scanner/Email"), "*.eml")));
         Assert.Contains("X-Unsent: 1", draft);
         Assert.DoesNotContain("From:", draft);
