@@ -102,15 +102,20 @@ public class CommonServices
 
     public ServiceProvider Build(Action<IServiceCollection>? configure = null)
     {
-        var services = new ServiceCollection().AddLogging().BootstrapCommonDependencies()
-            .AddSingleton<IPingClient>(Ping)
-            .AddSingleton<IHttpClient>(Http)
-            .AddSingleton<ISmtpClient>(Smtp)
-            .AddSingleton<ITcpClient>(Tcp)
-            .AddSingleton<NicsReader, FakeNicsReader>()
-            .AddSingleton<WifiReader, FakeWifiReader>()
+        var services = AddSubstitutes(new ServiceCollection().AddLogging().BootstrapCommonDependencies())
             .AddSingleton<IFilterCheck, FilterCheckBase>();
         configure?.Invoke(services);
         return services.BuildServiceProvider();
     }
+
+    /// <summary>
+    /// Registered after the real ones, so the substitutes are what gets resolved.
+    /// </summary>
+    protected IServiceCollection AddSubstitutes(IServiceCollection services) => services
+        .AddSingleton<IPingClient>(Ping)
+        .AddSingleton<IHttpClient>(Http)
+        .AddSingleton<ISmtpClient>(Smtp)
+        .AddSingleton<ITcpClient>(Tcp)
+        .AddSingleton<NicsReader, FakeNicsReader>()
+        .AddSingleton<WifiReader, FakeWifiReader>();
 }

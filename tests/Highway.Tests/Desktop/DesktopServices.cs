@@ -1,11 +1,8 @@
 using System.Collections.Concurrent;
 using System.Reactive;
-using Highway.Common.NetIO;
-using Highway.Common.SystemReaders;
 using Highway.Desktop;
 using Highway.Desktop.Utilities;
 using Highway.Tests.Common;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
 namespace Highway.Tests.Desktop;
@@ -28,18 +25,11 @@ public class DesktopServices : CommonServices
 
     public static ConcurrentBag<InfoBarMsg> InfoBarMessages { get; } = [];
 
-    public new IHost Build(Action<IServiceCollection>? configure = null)
+    public new IHost Build()
     {
         var builder = Host.CreateApplicationBuilder(new HostApplicationBuilderSettings { ContentRootPath = AppContext.BaseDirectory });
         builder.Configuration["Updater:BaseUrl"] = "http://localhost";
-        Program.ConfigureAppServices(builder).Services
-            .AddSingleton<IPingClient>(Ping)
-            .AddSingleton<IHttpClient>(Http)
-            .AddSingleton<ISmtpClient>(Smtp)
-            .AddSingleton<ITcpClient>(Tcp)
-            .AddSingleton<NicsReader, FakeNicsReader>()
-            .AddSingleton<WifiReader, FakeWifiReader>();
-        configure?.Invoke(builder.Services);
+        AddSubstitutes(Program.ConfigureAppServices(builder).Services);
         return builder.Build();
     }
 }
