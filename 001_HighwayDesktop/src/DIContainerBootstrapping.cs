@@ -4,7 +4,6 @@ using Highway.HostStandIns;
 using Highway.Windows;
 using Highway.Windows.Utilities;
 using Highway.Desktop.Pages;
-using System.Runtime.CompilerServices;
 using Avalonia.Controls;
 using Highway.Desktop.Extensions;
 using Scrutor;
@@ -40,7 +39,7 @@ public static class DIContainerBootstrapping
 
     /// <summary>
     /// Bootstraps the UI services by scanning assemblies and registering implementations
-    /// of `ViewModelBase`, `IOptionalNavItem`, and compiler-generated classes from the `Pages` and `Extensions` namespaces.
+    /// of `ViewModelBase`, `IOptionalNavItem`, and the windows and user controls from the `Pages` and `Extensions` namespaces.
     /// </summary>
     /// <param name="services">The service collection to which the services will be added.</param>
     /// <returns>The modified service collection.</returns>

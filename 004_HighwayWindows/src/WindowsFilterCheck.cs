@@ -78,7 +78,7 @@ public class WindowsFilterCheck : FilterCheckBase
         }
 
         // A null version compares false, so a DisplayVersion that is missing or unparsable skips
-        // the Obsolete result and goes on to the pipe check.
+        // the UpgradeAvailable result and goes on to the pipe check.
         if (MapleLeafVersion < CurrentMlVersion)
         {
             return new ProxyRedirectorCheckResult(ProxyRedirectorStatus.UpgradeAvailable, MapleLeafDisplayName, null);

@@ -31,7 +31,9 @@ public class PingClient : IPingClient
         try
         {
             var reply = await send(ping).ConfigureAwait(false);
-            return new PingReply(reply.Address, reply.Status,
+            // A reply that timed out has no address of its own (0.0.0.0): it carries the pinged one.
+            var address = reply.Address.Equals(IPAddress.Any) && IPAddress.TryParse(target, out var pinged) ? pinged : reply.Address;
+            return new PingReply(address, reply.Status,
                 reply.Status == IPStatus.Success ? reply.RoundtripTime : null);
         }
         catch (PingException exception)

@@ -45,8 +45,7 @@ namespace Highway.Common.SystemReaders
         { 
             if (SystemProxyUrl is null)
                 return new SystemProxyCheckResult(SystemProxyStatus.NotSet, null);
-            // Any socket outcome other than Success is still reported as a running proxy, only
-            // with a different status.
+            // A proxy that doesn't accept a connection is reported as Down.
             var tcpResult = (await _tcpClient.CheckSocket(SystemProxyUrl.Host, (ushort)SystemProxyUrl.Port, 4000)) is SocketTest.Success
                 ? SystemProxyStatus.Reachable
                 : SystemProxyStatus.Down;
