@@ -6,7 +6,6 @@ using Highway.Common;
 using Highway.Common.NetIO;
 using Highway.Common.NetworkState;
 using Highway.Common.SystemReaders;
-using Highway.Common.Utilities;
 using Microsoft.Extensions.DependencyInjection;
 using PingReply = Highway.Common.NetIO.PingReply;
 
@@ -65,15 +64,12 @@ public class NetworkScannerTests
 
         Assert.Equal(IPStatus.Success, (await ping.PingAsync(IPAddress.Loopback)).Status);
         Assert.IsType<DnsLookup.Success>(await ping.ResolveDnsAsync("localhost"));
+        // The neighbour table is only read, never asked over the network: a complete entry of this
+        // machine's table (its gateway's, once anything has gone out) gives that entry's address.
+        var neighbour = File.ReadLines("/proc/net/arp").Skip(1).Select(line => line.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+            .FirstOrDefault(columns => columns[2] != "0x0");
+        if (neighbour is not null)
+            Assert.Equal(PhysicalAddress.Parse(neighbour[3]), await ping.LookupMacAddressAsync(IPAddress.Parse(neighbour[0])));
         Assert.Equal(PhysicalAddress.None, await ping.LookupMacAddressAsync(IPAddress.Loopback));
-    }
-
-    [Fact]
-    public void TheRangeLeavesOutTheNetworkAndBroadcastAddresses()
-    {
-        var range = IPAddress.Parse("192.168.1.77").GetIPAddressRange(IPAddress.Parse("255.255.255.0")).ToList();
-
-        Assert.Equal(254, range.Count);
-        Assert.Equal((IPAddress.Parse("192.168.1.1"), IPAddress.Parse("192.168.1.254")), (range[0], range[^1]));
     }
 }

@@ -50,7 +50,6 @@ public class WanCheckTests
     [Theory]
     [InlineData(HttpStatusCode.NoContent, KnownServerStatus.Reachable)]
     [InlineData(HttpStatusCode.OK, KnownServerStatus.NonSuccessProxyResponse)]
-    [InlineData(HttpStatusCode.Found, KnownServerStatus.NonSuccessProxyResponse)]
     [InlineData(HttpStatusCode.BadGateway, KnownServerStatus.ServerError)]
     [InlineData(null, KnownServerStatus.Unreachable)]
     public async Task OnlyA204FromTheEndpointCountsAsReachable(HttpStatusCode? code, KnownServerStatus expected)

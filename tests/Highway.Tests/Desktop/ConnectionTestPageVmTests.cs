@@ -39,13 +39,18 @@ public class ConnectionTestPageVmTests
     public async Task WithoutANetworkThePageAsksToConnectToOne()
     {
         using var host = new DesktopServices().Build();
-        ((FakeNicsReader)host.Services.GetRequiredService<NicsReader>()).Nics = [TestNics.Ethernet(status: OperationalStatus.Down)];
+        ((FakeNicsReader)host.Services.GetRequiredService<NicsReader>()).Nics =
+            [TestNics.Ethernet(status: OperationalStatus.Down), TestNics.Ethernet(status: OperationalStatus.Down, type: NicType.Wifi, name: "wlan0")];
+        ((FakeWifiReader)host.Services.GetRequiredService<WifiReader>()).WifiState =
+            new SystemWiFiState([new ConnectionInfo("wlan0", false, false, "")], [], []);
         var page = host.Services.GetRequiredService<ConnectionTestPageVm>();
 
         await page.RunCommand.Execute();
 
         Assert.Equal(RunCommandState.NoNetwork, page.RunCommandState);
         Assert.Equal(TestItemStatus.Error, page.LanCheck!.Status);
-        Assert.Equal(["Plug in a network cable."], page.LanCheck.ResolutionItems);
+        Assert.Equal(["Your device isn't connected to a network."], page.LanCheck.DetailItems);
+        Assert.Equal(["Turn on Wi-Fi.", "Plug in a network cable."], page.LanCheck.ResolutionItems);
+        Assert.Equal((TestItemStatus.Alert, TestItemStatus.Alert), (page.EmailCheck!.Status, page.FilterCheck!.Status));
     }
 }

@@ -13,10 +13,14 @@ namespace Highway.Tests.Desktop;
 /// </summary>
 public class DesktopServices : CommonServices
 {
-    static DesktopServices()
+    static DesktopServices() => RecordInteractions();
+
+    /// <summary>
+    /// What the main window does with the view models' errors and messages: here they are
+    /// recorded, and no message's action button is pressed. The newest handler answers first.
+    /// </summary>
+    public static void RecordInteractions()
     {
-        // What the main window does with the view models' errors and messages: here they are
-        // recorded, and no message's action button is pressed.
         Interactions.Errors.RegisterHandler(context => { Errors.Add(context.Input); context.SetOutput(Unit.Default); });
         Interactions.InfoBarMsg.RegisterHandler(context => { InfoBarMessages.Add(context.Input); context.SetOutput(false); });
     }

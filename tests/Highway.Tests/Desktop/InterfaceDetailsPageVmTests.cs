@@ -19,12 +19,14 @@ public class InterfaceDetailsPageVmTests
 
         Assert.Equal(RunCommandState.Completed, page.RunCommandState);
         Assert.Equal(["eth0", "eth1"], page.InterfaceReports.Select(r => r.NetworkName));
-        Assert.Equal(["Description:", "Primary DNS suffix:", "IPv4 address:", "Subnet mask:", "Default gateway", "",
-                "Physical address (MAC):", "DNS server(s)"],
-            page.InterfaceReports[0].ReportItems.Select(r => r.DetailItem));
+        Assert.Equal([("Description:", "Test adapter"), ("Primary DNS suffix:", "lan"), ("IPv4 address:", "10.0.0.1"),
+                ("Subnet mask:", "255.255.255.248"), ("Default gateway", "10.0.0.6"), ("", ""),
+                ("Physical address (MAC):", "00:11:22:33:44:55"), ("DNS server(s)", "10.0.0.6")],
+            page.InterfaceReports[0].ReportItems.Select(r => (r.DetailItem, r.Content)));
         // An interface that is down shows its media state and no addresses.
-        Assert.Equal(["Description:", "Media state:", "Primary DNS suffix:", "", "Physical address (MAC):"],
-            page.InterfaceReports[1].ReportItems.Select(r => r.DetailItem));
+        Assert.Equal([("Description:", "Test adapter"), ("Media state:", "Media disconnected"), ("Primary DNS suffix:", "lan"), ("", ""),
+                ("Physical address (MAC):", "00:11:22:33:44:55")],
+            page.InterfaceReports[1].ReportItems.Select(r => (r.DetailItem, r.Content)));
     }
 
     [Fact]

@@ -30,7 +30,8 @@ public class NetworkScannerPageVmTests
 
         Assert.Equal(RunCommandState.Completed, page.RunCommandState);
         Assert.Equal("eth0", page.NetworkName);
-        Assert.Equal(["Interface name:", "This device:", "Default gateway", "DNS server(s)"], page.NetworkDetails.Select(r => r.DetailItem));
+        Assert.Equal([("Interface name:", "eth0"), ("This device:", "10.0.0.1"), ("Default gateway", "10.0.0.6"), ("DNS server(s)", "10.0.0.6")],
+            page.NetworkDetails.Select(r => (r.DetailItem, r.Content)));
         Assert.Equal([new NetworkIpAddressItem(IPAddress.Parse("10.0.0.1"), 3, "00:11:22:33:44:66", "me.lan", true, false),
                 new NetworkIpAddressItem(IPAddress.Parse("10.0.0.6"), 3, "00:11:22:33:44:66", "gateway.lan", false, false)],
             page.NetworkIpAddressItems);

@@ -1,34 +1,72 @@
-using Highway.Common.SystemReaders;
+using Avalonia;
+using Avalonia.Headless;
 using Highway.Desktop.Extensions;
 using Highway.Desktop.Extensions.Demo;
 using Highway.Desktop.Pages;
-using Highway.HostStandIns;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using ReactiveUI;
 
 namespace Highway.Tests.Desktop;
 
+[Collection(TempFolder.Collection)]
 public class StartupTests
 {
+    private static IHost? _host;
+
+    /// <summary>
+    /// The program's own app builder, as its service setup registers it, on the headless platform.
+    /// </summary>
+    public static AppBuilder BuildAvaloniaApp()
+        => _host!.Services.GetRequiredService<AppBuilder>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+
     [Fact]
-    public void ProgramRegistersTheWindowEveryPageAndTheHostStandIns()
+    public async Task TheWindowOpensWithItsMenuTheUpdateResultAndEachPageWithItsViewModel()
     {
-        var builder = Host.CreateApplicationBuilder();
-        Highway.Desktop.Program.ConfigureAppServices(builder);
-        var services = builder.Services;
+        using var temp = new TempFolder();
+        using var host = _host = new DesktopServices().Build();
+        var scheduler = RxApp.MainThreadScheduler;
+        using var session = HeadlessUnitTestSession.StartNew(typeof(StartupTests));
+        try
+        {
+            // Returning a value picks the overload that waits for the whole test on the UI thread.
+            await session.Dispatch(async () =>
+            {
+                // What App does once Avalonia has started.
+                var window = host.Services.GetRequiredService<MainWindow>();
+                window.Show();
+                var infoBar = window.AppInfoBar;
+                for (var i = 0; i < 100 && !infoBar.IsOpen; i++)
+                    await Task.Delay(50);
 
-        // The navigation frame builds pages from the container, so each one must be registered.
-        Assert.All(new[] { typeof(MainWindow), typeof(HomePage), typeof(ConnectionTestPage), typeof(NetworkScannerPage),
-                typeof(InterfaceDetailsPage), typeof(TestHostPage), typeof(SettingsPage), typeof(SysEnvPage) },
-            page => Assert.Contains(services, d => d.ServiceType == page));
-        // Off Windows the OS-specific slots get the host stand-ins.
-        Assert.Equal(typeof(HostNicsReader), services.Last(d => d.ServiceType == typeof(NicsReader)).ImplementationType);
-        Assert.Equal(typeof(HostWifiReader), services.Last(d => d.ServiceType == typeof(WifiReader)).ImplementationType);
-        Assert.Equal(typeof(FilterCheckBase), services.Last(d => d.ServiceType == typeof(IFilterCheck)).ImplementationType);
-
-        using var host = builder.Build();
-        Assert.NotNull(host.Services.GetRequiredService<MainWindowVm>());
-        Assert.Same(host.Services.GetRequiredService<SettingsPageVm>(), host.Services.GetRequiredService<SettingsPageVm>());
+                Assert.Equal("Couldn't reach update server. Run a connection test for details.", infoBar.Message);
+                Assert.IsType<HomePage>(window.NavFrame.Content);
+                var vm = Assert.IsType<MainWindowVm>(window.DataContext);
+                (string Text, Type Page, Type PageVm)[] menu =
+                [
+                    ("Connection test", typeof(ConnectionTestPage), typeof(ConnectionTestPageVm)),
+                    ("Network scanner", typeof(NetworkScannerPage), typeof(NetworkScannerPageVm)),
+                    ("Interface details", typeof(InterfaceDetailsPage), typeof(InterfaceDetailsPageVm)),
+                    ("Remote host test", typeof(TestHostPage), typeof(TestHostPageVm)),
+                ];
+                Assert.Equal(menu.Select(item => (item.Text, item.Page)), vm.NavItems.Select(item => (item.Text, item.PageControl)));
+                foreach (var (_, pageType, pageVmType) in menu.Append(("Settings", typeof(SettingsPage), typeof(SettingsPageVm))))
+                {
+                    var page = vm.GetPageFromObject(pageType);
+                    Assert.IsType(pageType, page);
+                    Assert.IsType(pageVmType, page!.DataContext);
+                }
+                Assert.Same(host.Services.GetRequiredService<SettingsPageVm>(), vm.GetPageFromObject(typeof(SettingsPage))!.DataContext);
+                window.Close();
+                return true;
+            }, CancellationToken.None);
+        }
+        finally
+        {
+            // The window registered its own handlers and Avalonia's scheduler for the whole process.
+            RxApp.MainThreadScheduler = scheduler;
+            DesktopServices.RecordInteractions();
+        }
     }
 
     [Fact]
@@ -46,8 +84,12 @@ public class StartupTests
         Assert.False(hidden);
         Assert.True(shown);
         var page = host.Services.GetRequiredService<SysEnvPageVm>();
+        var (user, system) = (page.UserVariables, page.SystemVariables);
         await page.RunCommand.Execute();
         Assert.Equal(RunCommandState.Completed, page.RunCommandState);
-        Assert.Equal(Environment.GetEnvironmentVariables(EnvironmentVariableTarget.User).Count, page.UserVariables.Count);
+        // Off Windows .NET keeps no user or machine variables, so a run shows that it read them by
+        // replacing both lists.
+        Assert.NotSame(user, page.UserVariables);
+        Assert.NotSame(system, page.SystemVariables);
     }
 }

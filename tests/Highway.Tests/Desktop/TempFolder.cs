@@ -14,6 +14,12 @@ public sealed class TempFolder : IDisposable
 
     public TempFolder() => Environment.SetEnvironmentVariable("TMPDIR", Path);
 
+    /// <summary>
+    /// Runs on its own, after the other tests: TMPDIR and the window's static handlers are the whole process's.
+    /// </summary>
+    [CollectionDefinition(Collection, DisableParallelization = true)]
+    public class Definition;
+
     public void Dispose()
     {
         Environment.SetEnvironmentVariable("TMPDIR", _saved);

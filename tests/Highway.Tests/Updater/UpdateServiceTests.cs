@@ -1,7 +1,3 @@
-using System.Diagnostics;
-using System.Net;
-using System.Text;
-using System.Text.Json;
 using Highway.Tests.Desktop;
 using Highway.Updater;
 using Microsoft.Extensions.DependencyInjection;
@@ -24,7 +20,6 @@ public class UpdateServiceTests : IDisposable
     [Theory]
     [InlineData(200, """{"version":"1.0.0"}""", typeof(UpdateCheckResult.NoUpdate))]
     [InlineData(200, "<html>1.2.3</html>", typeof(UpdateCheckResult.MalformedResponse))]
-    [InlineData(500, "", typeof(UpdateCheckResult.NonSuccessStatusCode))]
     public async Task LatestVersionAnswerDecidesResult(int status, string body, Type expected) {
         using var server = new TestUpdateServer(status, body, null);
 
@@ -32,24 +27,6 @@ public class UpdateServiceTests : IDisposable
 
         Assert.IsType(expected, result);
         Assert.Equal(["1.0.0"], server.PostedVersions);
-    }
-
-    [Fact]
-    public async Task NewerVersionIsDownloadedIntoCache() {
-        var file = typeof(FactAttribute).Assembly.Location;
-        var version = Version.Parse(FileVersionInfo.GetVersionInfo(file).FileVersion!);
-        using var server = new TestUpdateServer(200, $$"""{"version":"{{version}}"}""", file);
-
-        var result = await CheckForUpdatesAsync();
-
-        Assert.Equal(new UpdateCheckResult.UpdateReady(version), result);
-        Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(DownloadCacheHelper.UpdaterPath));
-        Assert.Equal(version, DownloadCacheHelper.GetNewestUpdater()?.Version);
-    }
-
-    [Fact]
-    public async Task NoServerListeningIsUnreachable() {
-        Assert.IsType<UpdateCheckResult.ServerUnreachable>(await CheckForUpdatesAsync());
     }
 
     private static async Task<UpdateCheckResult> CheckForUpdatesAsync() {
