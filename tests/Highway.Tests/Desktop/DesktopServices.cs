@@ -29,7 +29,7 @@ public class DesktopServices : CommonServices
 
     public static ConcurrentBag<InfoBarMsg> InfoBarMessages { get; } = [];
 
-    public new IHost Build()
+    public IHost Build()
     {
         var builder = Host.CreateApplicationBuilder(new HostApplicationBuilderSettings { ContentRootPath = AppContext.BaseDirectory });
         builder.Configuration["Updater:BaseUrl"] = "http://localhost";
