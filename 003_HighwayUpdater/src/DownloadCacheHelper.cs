@@ -28,13 +28,15 @@ public class DownloadCacheHelper
             .GetFiles("highway*.exe")
             .Select(x => x.FullName)
             .Select(x => (update: x, version: GetVersion(x)))
+            .Where(x => x.version != null)
             .OrderByDescending(x => x.version)
-            .Select(x => new Update(x.update, x.version))
+            .Select(x => new Update(x.update, x.version!))
             .FirstOrDefault();
     }
 
-    private static Version GetVersion(string filePath) {
+    /// <summary> The file's version, or null if it has none that parses; such a file is passed over. </summary>
+    private static Version? GetVersion(string filePath) {
         var fileVersion = FileVersionInfo.GetVersionInfo(filePath).FileVersion;
-        return Version.Parse(fileVersion ?? "");
+        return Version.TryParse(fileVersion, out var version) ? version : null;
     }
 }

@@ -30,7 +30,7 @@ public static class NetworkHelper
 
                     var handler = new SocketsHttpHandler { ConnectCallback = HandleConnectionAsync };
                     _httpClient = new HttpClient(handler);
-                    _httpClient.BaseAddress = new Uri($"{baseUrl}:{port}");
+                    _httpClient.BaseAddress = new UriBuilder(uri) { Port = port }.Uri;
                     _httpClient.DefaultRequestHeaders.Add("User-Agent", userAgentString);
                     isConnected = true;
                     logger.LogDebug("Connected on port {port}", port);
