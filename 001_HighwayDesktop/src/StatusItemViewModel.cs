@@ -57,7 +57,8 @@ public class StatusItemViewModel : ReactiveObject
 
 	private void ParseStatus(bool serviceStatus)
 	{
-		StatusImageName = "unknown.png";
+		// States that GetStatus gave no image of their own get the unknown icon.
+		if (StatusImageName == "") StatusImageName = "unknown.png";
 		ShadowColor = serviceStatus switch{
 			true => Colors.White,
 			false => 

@@ -60,8 +60,9 @@ public class AboutPageVm : ViewModelBase
 
     public async void CheckUpdatesBackground()
     {
-        // Runs on the task pool, and every exception is routed to OnError, because one escaping an
-        // async void method cannot be caught by any caller.
+        // Runs on the main thread, as the button does, so the two can't both pass the Pending guard.
+        // Every exception is routed to OnError, because one escaping an async void method cannot be
+        // caught by any caller.
         await Observable.StartAsync(async () =>
         {
             try
@@ -72,7 +73,7 @@ public class AboutPageVm : ViewModelBase
             {
                 OnError(error);
             }
-        }, RxApp.TaskpoolScheduler);
+        }, RxApp.MainThreadScheduler);
     }
 
     private async Task CheckUpdate()
@@ -92,8 +93,18 @@ public class AboutPageVm : ViewModelBase
             CheckStatus       = UpdateCheckStatus.Pending;
             UpdateStatusMessage = "Checking for updates...";
 
-            var version = _productInfo.SemanticVersion ?? throw new Exception("Error parsing version from assembly manifest.");
-            var result  = await _updateService.InitializeAndCheckForUpdatesAsync(version);
+            UpdateCheckResult result;
+            try
+            {
+                var version = _productInfo.SemanticVersion ?? throw new Exception("Error parsing version from assembly manifest.");
+                result      = await _updateService.InitializeAndCheckForUpdatesAsync(version);
+            }
+            catch
+            {
+                // A check that throws ends as failed, so the button and later checks are not held at Pending.
+                (CheckStatus, UpdateStatusMessage) = (UpdateCheckStatus.CheckFailed, "Update check failed.");
+                throw;
+            }
 
             (CheckStatus, UpdateStatusMessage) = result switch
             {

@@ -176,5 +176,11 @@ public class MainWindowVm : ViewModelBase, IFANavigationPageFactory
             await Interactions.InfoBarMsg.Handle(msg);
             return false;
         }
+        catch (Exception ex)
+        {
+            // Any other failure hides this tab only; the error is shown and the remaining items still load.
+            OnError(ex);
+            return false;
+        }
     }
 }

@@ -91,11 +91,16 @@ public class NetworkScannerPageVm : ViewModelBase, IPageVm
         NetworkScanResult = null!;
 
         var nic = CurrentInterface.Nic!;
-        // A failed scan yields the default result instead of throwing, yet the code below reads
-        // ValidAddresses from it unconditionally.
+        // A failed scan has shown its error and yields the default result; the page goes back to
+        // Pending instead of reading the missing result.
         var (_, scanResult) = await this.Try(
             _deviceConnectivity.ScanInterfaceNetwork(nic.Name),
             default);
+        if (scanResult is null)
+        {
+            RunCommandState = RunCommandState.Pending;
+            return;
+        }
 
         NetworkScanResult = scanResult!;
         NetworkName = CurrentInterface.NetworkName!;

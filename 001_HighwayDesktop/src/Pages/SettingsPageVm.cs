@@ -69,9 +69,9 @@ public class SettingsPageVm : ViewModelBase
 
 	public async void CheckUpdatesBackground()
 	{
-		// Runs the check on the task pool. Background catches its own exceptions because this
-		// method is async void.
-		await Observable.StartAsync(Background, RxApp.TaskpoolScheduler);
+		// Runs the check on the main thread, as the button does, so the two can't both pass the
+		// Pending guard. Background catches its own exceptions because this method is async void.
+		await Observable.StartAsync(Background, RxApp.MainThreadScheduler);
 	}
 	
 	private async Task Background()
@@ -117,10 +117,21 @@ public class SettingsPageVm : ViewModelBase
 		// also disables the command.
 		CheckStatus = UpdateCheckStatus.Pending;
 		UpdateStatusMessage = "Checking for updates...";
-		var version = _productInfo.SemanticVersion ?? throw new Exception("Error parsing semantic version from assembly manifest.");
+		UpdateCheckResult result;
+		string displayVersion;
+		try
+		{
+			var version = _productInfo.SemanticVersion ?? throw new Exception("Error parsing semantic version from assembly manifest.");
 
-		var displayVersion = _productInfo.InformationalVersion ?? throw new Exception("Error parsing informational version from assembly manifest.");
-		UpdateCheckResult result = await _updateService.InitializeAndCheckForUpdatesAsync(version);
+			displayVersion = _productInfo.InformationalVersion ?? throw new Exception("Error parsing informational version from assembly manifest.");
+			result = await _updateService.InitializeAndCheckForUpdatesAsync(version);
+		}
+		catch
+		{
+			// A check that throws ends as failed, so the button and later checks are not held at Pending.
+			(CheckStatus, UpdateStatusMessage) = (UpdateCheckStatus.Failed, "Check for new version failed. Try again or contact your network administrator.");
+			throw;
+		}
 		(UpdateCheckStatus status, string message) = result switch
 		{
 			UpdateCheckResult.UpdateReady update => (UpdateCheckStatus.UpdateAvailable, $"Version {update.NewVersion} is ready to be installed."),

@@ -76,10 +76,9 @@ public class TestResultButton : RadioButton
 
 	private void OnCheckedChanged(object sender, CheckedChangedEventArgs e)
 	{
-		
-		// This runs on both checking and unchecking, so Command also executes when another button
-		// in the group is picked or Details changes.
-		Command?.Execute(CommandParameter);
+		// CheckedChanged also fires on unchecking, when another button in the group is picked or
+		// Details changes; Command runs only for the button that was checked.
+		if (e.Value) Command?.Execute(CommandParameter);
 	}
 	
 }

@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Reactive.Linq;
 using Highway.Common.NetIO;
+using Highway.Common.NetworkState;
 using Highway.Common.SystemReaders;
 using Highway.Desktop.Pages;
 using Highway.Tests.Common;
@@ -44,6 +45,23 @@ public class NetworkScannerPageVmTests
         Assert.DoesNotContain("From:", draft);
         Assert.Contains("Subject: Network Scan of eth0", draft);
         Assert.Contains("name=\"Network Scan of eth0.html\"", draft);
+    }
+
+    [Fact]
+    public async Task AScanThatFailsShowsItsErrorAndTheRunCanStartAgain()
+    {
+        using var host = new DesktopServices().Build();
+        var page = host.Services.GetRequiredService<NetworkScannerPageVm>();
+        // The adapter is gone by the time the scan starts.
+        ((FakeNicsReader)host.Services.GetRequiredService<NicsReader>()).Nics = [];
+        host.Services.GetRequiredService<DeviceConnectivity>().Refresh();
+        DesktopServices.Errors.Clear();
+
+        await page.RunCommand.Execute();
+
+        Assert.IsType<ArgumentException>(Assert.Single(DesktopServices.Errors));
+        Assert.Equal(RunCommandState.Pending, page.RunCommandState);
+        Assert.False(page.ShowEmailReportButton);
     }
 
     [Fact]

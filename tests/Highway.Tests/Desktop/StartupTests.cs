@@ -5,6 +5,7 @@ using Highway.Desktop.Extensions.Demo;
 using Highway.Desktop.Pages;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging.Abstractions;
 using ReactiveUI;
 
 namespace Highway.Tests.Desktop;
@@ -67,6 +68,31 @@ public class StartupTests
             RxApp.MainThreadScheduler = scheduler;
             DesktopServices.RecordInteractions();
         }
+    }
+
+    [Fact]
+    public async Task AnOptionalPageWhoseCheckFailsDoesNotStopTheOthersFromLoading()
+    {
+        var asked = new TaskCompletionSource<bool>();
+        var services = new ServiceCollection()
+            .AddSingleton<IOptionalNavItem>(new TestNavItem(() => throw new IOException("plugin failed")))
+            .AddSingleton<IOptionalNavItem>(new TestNavItem(() => { asked.SetResult(true); return false; }))
+            .BuildServiceProvider();
+        DesktopServices.Errors.Clear();
+
+        new MainWindowVm(NullLogger<MainWindowVm>.Instance, services).LoadOptionalPagesAsync();
+
+        Assert.True(await asked.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        Assert.IsType<IOException>(Assert.Single(DesktopServices.Errors));
+    }
+
+    private class TestNavItem(Func<bool> available) : IOptionalNavItem
+    {
+        public IconFontFamily IconFontFamily => IconFontFamily.FluentIcons;
+        public string IconFontGlyph => "";
+        public string Title => "Test";
+        public Type PageControlType => typeof(HomePage);
+        public Task<bool> CheckPageAvailabilityAsync() => Task.FromResult(available());
     }
 
     [Fact]
