@@ -38,6 +38,7 @@ public class ReportTests
             Assert.Contains("eth0", text);
         });
         Assert.Contains("Local IPv4 Address:             10.0.0.1", detailed);
+        Assert.Equal("No XML template implemented for Basic report", new BasicReport(device).RenderXml().DocumentElement!.InnerText);
 
         var wifi = Device(wifi: true);
         Assert.Contains("WiFi SSID: HomeNet", new BasicReport(wifi).RenderText());

@@ -21,7 +21,7 @@ public class TemplateBase(string reportName) : IReportTemplate
     public virtual XmlDocument RenderXml() =>
         new XmlDocument
         {
-            InnerText = $"No XML template implemented for {reportName} report"
+            InnerXml = $"<error>No XML template implemented for {reportName} report</error>"
         };
 
     /// <inheritdoc/>
