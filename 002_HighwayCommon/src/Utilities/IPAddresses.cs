@@ -8,10 +8,14 @@ public static class IPAddresses
 {
 	public static IPAddressRange GetIPAddressRange(this IPAddress ipAddress, IPAddress subnetMask)
 	{
-		var allAddresses = new IPAddressRange(ipAddress.GetBaseAddress(subnetMask),
-			IPAddressRange.SubnetMaskLength(subnetMask));
+		var maskLength = IPAddressRange.SubnetMaskLength(subnetMask);
+		var allAddresses = new IPAddressRange(ipAddress.GetBaseAddress(subnetMask), maskLength);
 
-		return allAddresses.ExcludeNetworkBaseAndBroadcastAddresses();
+		// A network of one or two addresses (an IPv4 /31 or /32) has no base or broadcast address to
+		// exclude (RFC 3021): all its addresses are hosts.
+		return maskLength >= subnetMask.GetAddressBytes().Length * 8 - 1
+			? allAddresses
+			: allAddresses.ExcludeNetworkBaseAndBroadcastAddresses();
 	}
 
 	static IPAddressRange ExcludeNetworkBaseAndBroadcastAddresses(this IPAddressRange range)
@@ -19,8 +23,7 @@ public static class IPAddresses
 		// Exclude the base address (.0)
 		var beginBytes = range.Begin.GetAddressBytes();
 		var beginLength = beginBytes.Length;
-		// Only the last byte is incremented, so this assumes that byte does not wrap. A /31 or /32
-		// subnet would overflow it, because byte arithmetic wraps silently.
+		// Only the last byte is incremented; it cannot wrap, as /31 and /32 ranges are kept whole.
 		beginBytes[beginLength - 1] += 1;
 
 		// Exclude the broadcast address (.255) for IPv4 addresses

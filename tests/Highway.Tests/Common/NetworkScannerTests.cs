@@ -45,6 +45,21 @@ public class NetworkScannerTests
         Assert.Equal(100, progress[^1].Percent);
     }
 
+    [Theory]
+    [InlineData("255.255.255.255", "10.0.0.1")]
+    [InlineData("255.255.255.254", "10.0.0.0 10.0.0.1")]
+    public async Task ASingleHostOrPointToPointSubnetScansAllItsAddresses(string mask, string hosts)
+    {
+        var provider = new CommonServices().Build();
+        ((FakeNicsReader)provider.GetRequiredService<NicsReader>()).Nics = [TestNics.Ethernet(mask: mask)];
+        var device = provider.GetRequiredService<DeviceConnectivity>();
+        device.Refresh();
+
+        var (_, result) = await device.ScanInterfaceNetwork("eth0");
+
+        Assert.Equal(hosts, string.Join(' ', result.ValidAddresses.Select(r => r.Address)));
+    }
+
     [Fact]
     public async Task AnInterfaceWithoutIPv4OrAnUnknownNameCannotBeScanned()
     {
