@@ -120,9 +120,8 @@ public static class IPAddresses
 				return -1;
 			}
 
-			// IPAddress.Address holds the bytes in network order, so this sorts by that integer
-			// and not always in dotted-quad order.
-			return x.Address.CompareTo(y.Address);
+			// The bytes are compared in network order, so this sorts in dotted-quad order.
+			return x.GetAddressBytes().AsSpan().SequenceCompareTo(y.GetAddressBytes());
 		}
 	}
 }
