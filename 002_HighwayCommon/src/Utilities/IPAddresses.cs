@@ -55,13 +55,14 @@ public static class IPAddresses
 	}
 
 	/// <summary>
-	/// RFC 1918 Private IPv4 network ranges.
+	/// RFC 1918 Private IPv4 network ranges and the RFC 3927 link-local range.
 	/// </summary>
 	static IPNetwork[] PrivateNetworks { get; } = new[]
 	{
 		IPNetwork.Parse("10.0.0.0/8"),
 		IPNetwork.Parse("172.16.0.0/12"),
-		IPNetwork.Parse("192.168.0.0/16")
+		IPNetwork.Parse("192.168.0.0/16"),
+		IPNetwork.Parse("169.254.0.0/16")
 	};
 
 	/// <summary>
