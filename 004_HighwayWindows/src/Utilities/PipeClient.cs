@@ -344,19 +344,27 @@ public class PipeClient(ILogger<PipeClient> logger) : IDisposable, IAsyncDisposa
                 // If a message was received
                 if (InputMessageQueue.TryDequeue(out string? data))
                 {
-                    // Property names are matched case-insensitively by default, so camelCase JSON
-                    // binds without the serializer settings. An empty line deserializes to null
-                    // and is skipped.
-                    PipeData? pipeData = JsonConvert.DeserializeObject<PipeData?>(data);
-                    // Messages of any other type are dropped.
-                    if (pipeData?.Message == PipeMessage.HighwayResponse)
+                    try
                     {
-                        if (PipeDataReceived is not null)
+                        // Property names are matched case-insensitively by default, so camelCase
+                        // JSON binds without the serializer settings. An empty line deserializes to
+                        // null and is skipped.
+                        PipeData? pipeData = JsonConvert.DeserializeObject<PipeData?>(data);
+                        // Messages of any other type are dropped.
+                        if (pipeData?.Message == PipeMessage.HighwayResponse)
                         {
-                            // Handlers run on this loop's thread, so a slow handler delays every
-                            // later message.
-                            PipeDataReceived(this, pipeData);
+                            if (PipeDataReceived is not null)
+                            {
+                                // Handlers run on this loop's thread, so a slow handler delays every
+                                // later message.
+                                PipeDataReceived(this, pipeData);
+                            }
                         }
+                    }
+                    catch (Exception e)
+                    {
+                        // A line that is not JSON, or a handler that throws, loses only this message.
+                        logger.LogWarning("MonitorAndDelegate encountered an error: {error}", e.Message);
                     }
                 }
                 // Add delay so we don't run into a tight loop that eats cpu resources

@@ -42,4 +42,23 @@ public class PipeClientTests
         Assert.Equal([new PipeData(PipeMessage.HighwayResponse, "maple", "127.0.0.1", "8080")], delivered);
         Assert.True(await client.StopAsync().WaitAsync(Timeout));
     }
+
+    [Fact]
+    public async Task ALineThatIsNotJsonIsSkippedAndTheReplyAfterItArrives()
+    {
+        await using var toServer = new NamedPipeServerStream("PipeToMapleLeafServer", PipeDirection.In, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+        await using var fromServer = new NamedPipeServerStream("PipeFromMapleLeafServer", PipeDirection.Out, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+        var connected = Task.WhenAll(toServer.WaitForConnectionAsync(), fromServer.WaitForConnectionAsync());
+        await using var client = new PipeClient(NullLogger<PipeClient>.Instance);
+        await client.StartAsync(10000).WaitAsync(Timeout);
+        await connected.WaitAsync(Timeout);
+
+        await using var writer = new StreamWriter(fromServer) { AutoFlush = true };
+        var response = client.SendMessageAsync(PipeMessage.HighwayRequest, null, 10000);
+        await writer.WriteLineAsync("not json");
+        await writer.WriteLineAsync("""{"Message":10,"ClientId":"maple","Modifier1":"127.0.0.1","Modifier2":"8080","Modifier3":""}""");
+
+        Assert.Equal(new PipeData(PipeMessage.HighwayResponse, "maple", "127.0.0.1", "8080"), await response.WaitAsync(Timeout));
+        Assert.True(await client.StopAsync().WaitAsync(Timeout));
+    }
 }
