@@ -88,7 +88,7 @@ public class WindowsFilterCheck : FilterCheckBase
         try
         {
             // Both steps wait up to 4000, and a timeout surfaces as OperationCanceledException.
-            // The client is disposed after one exchange, so later calls use a disposed client.
+            // The client is stopped and disposed after each exchange; a later call starts it again.
             await r.StartAsync(4000);
             mlData = await r.SendMessageAsync(PipeMessage.HighwayRequest, new [] {PipeMessage.HighwayResponse}, 4000);
             await r.StopAsync();

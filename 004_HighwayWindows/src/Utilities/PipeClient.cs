@@ -114,8 +114,8 @@ public class PipeClient(ILogger<PipeClient> logger) : IDisposable, IAsyncDisposa
     public async Task<bool> StopAsync()
     {
         // If the client is not running, report how the last run ended. If it was never started,
-        // report true.
-        if (!IsConnected || _monitorTask is null or { IsCompleted: true })
+        // report true. Loops still running after the pipes closed are stopped like connected ones.
+        if (_monitorTask is null or { IsCompleted: true })
         {
             return _monitorTask?.IsCompletedSuccessfully ?? true;
         }

@@ -1,4 +1,5 @@
 using System.IO.Pipes;
+using System.Reflection;
 using Highway.Windows.Utilities;
 using Microsoft.Extensions.Logging.Abstractions;
 
@@ -60,5 +61,24 @@ public class PipeClientTests
 
         Assert.Equal(new PipeData(PipeMessage.HighwayResponse, "maple", "127.0.0.1", "8080"), await response.WaitAsync(Timeout));
         Assert.True(await client.StopAsync().WaitAsync(Timeout));
+    }
+
+    [Fact]
+    public async Task AClientStoppedAndDisposedAfterTheServerHungUpStartsAgain()
+    {
+        var client = new PipeClient(NullLogger<PipeClient>.Instance);
+        for (var run = 0; run < 2; run++)
+        {
+            await using var toServer = new NamedPipeServerStream("PipeToMapleLeafServer", PipeDirection.In, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+            await using var fromServer = new NamedPipeServerStream("PipeFromMapleLeafServer", PipeDirection.Out, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+            var connected = Task.WhenAll(toServer.WaitForConnectionAsync(), fromServer.WaitForConnectionAsync());
+            await client.StartAsync(10000).WaitAsync(Timeout);
+            await connected.WaitAsync(Timeout);
+            // Where a server hangs up, the receive loop ends and closes this pipe (Windows); here the
+            // test closes it, as the pipe's state on this system does not show the hang-up.
+            ((IDisposable)typeof(PipeClient).GetProperty("PipeFromServer", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(client)!).Dispose();
+            Assert.True(await client.StopAsync().WaitAsync(Timeout));
+            await client.DisposeAsync();
+        }
     }
 }
