@@ -97,6 +97,8 @@ public class WindowsFilterCheck : FilterCheckBase
         catch (OperationCanceledException)
         {
             Logger.LogWarning("Connection attempt to MapleLeaf server timed out.");
+            // A reply that timed out leaves the client running; stopped, the next call can start it.
+            await r.StopAsync();
             return new ProxyRedirectorCheckResult(ProxyRedirectorStatus.NotRunning, MapleLeafDisplayName, null);
         }
         Uri uri = new ($"https://{mlData.Modifier1}:{mlData.Modifier2}");
