@@ -50,12 +50,14 @@ public class PipeClient(ILogger<PipeClient> logger) : IDisposable, IAsyncDisposa
     }
     public void Dispose()
     {
+        _monitorTaskCancellationTokenSource.Cancel();
         PipeFromServer?.Dispose();
         PipeToServer?.Dispose();
     }
 
     public async ValueTask DisposeAsync()
     {
+        await _monitorTaskCancellationTokenSource.CancelAsync();
         if (PipeToServer is not null)
         {
             await PipeToServer.DisposeAsync();
