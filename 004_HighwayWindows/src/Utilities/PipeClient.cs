@@ -140,6 +140,8 @@ public class PipeClient(ILogger<PipeClient> logger) : IDisposable, IAsyncDisposa
         CancellationTokenSource cts = new(msTimeout);
 
         logger.LogDebug("Sending MapleLeaf server request: {request}", requestMessage);
+        // The handler is attached before the request goes out, so a quick reply is not missed.
+        PipeDataReceived += OnMessageReceived;
         SendCommand(requestMessage);
 
         void OnMessageReceived(object? sender, PipeData data)
@@ -152,7 +154,6 @@ public class PipeClient(ILogger<PipeClient> logger) : IDisposable, IAsyncDisposa
             }
         }
 
-        PipeDataReceived += OnMessageReceived;
         // This throws a cancellation exception if no matching reply arrives within msTimeout
         // milliseconds.
         PipeData response = await taskCompletionSource.Task.WaitAsync(cts.Token);
