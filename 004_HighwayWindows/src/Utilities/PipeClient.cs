@@ -154,10 +154,17 @@ public class PipeClient(ILogger<PipeClient> logger) : IDisposable, IAsyncDisposa
             }
         }
 
-        // This throws a cancellation exception if no matching reply arrives within msTimeout
-        // milliseconds.
-        PipeData response = await taskCompletionSource.Task.WaitAsync(cts.Token);
-        PipeDataReceived -= OnMessageReceived;
+        PipeData response;
+        try
+        {
+            // This throws a cancellation exception if no matching reply arrives within msTimeout
+            // milliseconds.
+            response = await taskCompletionSource.Task.WaitAsync(cts.Token);
+        }
+        finally
+        {
+            PipeDataReceived -= OnMessageReceived;
+        }
         logger.LogDebug("MapleLeaf server says: {response}", response);
         return response;
     }
