@@ -96,13 +96,14 @@ public class PipeClient(ILogger<PipeClient> logger) : IDisposable, IAsyncDisposa
         logger.LogInformation("Connecting to MapleLeaf server");
         _monitorTask = Task.Run(() => ConnectAndMonitorPipes(connectCt, monitorCt), monitorCt);
 
-        // Wait until connected. If monitor task fails then return. This will
+        // Wait until connected. If monitor task ends or fails then return. This will
         // allow for the fault to be inspected
         while (IsConnected == false || _monitorTask.IsCompleted)
         {
             if (_monitorTask.IsCompleted)
             {
                 await _monitorTask;
+                return;
             }
             await Task.Delay(100);
         }
