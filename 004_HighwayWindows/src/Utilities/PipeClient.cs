@@ -199,6 +199,9 @@ public class PipeClient(ILogger<PipeClient> logger) : IDisposable, IAsyncDisposa
                 return false;
             }
 
+            // The pipes of an earlier start are closed before new ones replace them.
+            PipeToServer?.Dispose();
+            PipeFromServer?.Dispose();
             // These are two one-way pipes on the local machine: requests go out on one and replies
             // come in on the other.
             PipeToServer = new NamedPipeClientStream(".",
