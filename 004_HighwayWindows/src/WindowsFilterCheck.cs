@@ -28,7 +28,8 @@ public class WindowsFilterCheck : FilterCheckBase
         {
             // A ProxySettingsPerUser value of 0 makes the machine-wide settings apply. A missing
             // or non-integer value keeps per-user settings.
-            object? oEnforcedProxySettings = LocalMachineKey?.GetValue("ProxySettingsPerUser");
+            using RegistryKey? localMachineKey = LocalMachineKey;
+            object? oEnforcedProxySettings = localMachineKey?.GetValue("ProxySettingsPerUser");
             if (oEnforcedProxySettings is int enforcedProxySettings)
             {
                 return enforcedProxySettings == 0;
@@ -44,6 +45,8 @@ public class WindowsFilterCheck : FilterCheckBase
 
     private static  string?         GetProxyServer(RegistryKey baseKey)
     {
+        // The key is opened for this call alone and closed when it returns.
+        using RegistryKey openedKey = baseKey;
         // A PAC URL takes precedence over a manual proxy, even when ProxyEnable is 0.
         string? autoConfigUrl = baseKey.GetValue("AutoConfigURL") as string;
         if (autoConfigUrl != null) return autoConfigUrl;
