@@ -63,8 +63,8 @@ public class WindowsFilterCheck : FilterCheckBase
     /// The key is assumed to exist; if it cannot be opened, the null-forgiving dereference throws.
     /// </summary>
     private static  string?         ProxyServer           => SystemWideProxyEnforced ? GetProxyServer(LocalMachineKey!) : GetProxyServer(CurrentUserKey!);
-    private string?                 MapleLeafDisplayName  => MapleLeafSettings?.GetValue("DisplayName") as string;
-    private Version?                MapleLeafVersion      => MapleLeafSettings?.GetValue("DisplayVersion") is string displayVersion && Version.TryParse(displayVersion, out Version? version) ? version : null;
+    private string?                 MapleLeafDisplayName  { get { using RegistryKey? key = MapleLeafSettings; return key?.GetValue("DisplayName") as string; } }
+    private Version?                MapleLeafVersion      { get { using RegistryKey? key = MapleLeafSettings; return key?.GetValue("DisplayVersion") is string displayVersion && Version.TryParse(displayVersion, out Version? version) ? version : null; } }
     private static readonly Version CurrentMlVersion      = Version.Parse("3.0.3");
 
     private static string MakeCanonical(string uri)
@@ -75,7 +75,8 @@ public class WindowsFilterCheck : FilterCheckBase
     protected override Uri?                       SystemProxyUrl  => string.IsNullOrEmpty(ProxyServer) ? null : new UriBuilder(MakeCanonical(ProxyServer)).Uri;
     protected override async Task<ProxyRedirectorCheckResult> CheckProxyRedirector()
     {
-        if (MapleLeafSettings == null)
+        using RegistryKey? mapleLeafSettings = MapleLeafSettings;
+        if (mapleLeafSettings == null)
         {
             return new ProxyRedirectorCheckResult(ProxyRedirectorStatus.NotInstalled, null, null);
         }
