@@ -15,7 +15,9 @@ public class WindowsNicsReader(ILogger<WindowsNicsReader> logger) : NicsReader(l
     {
         // An interface with no subkey or a non-integer EnableDHCP value is reported as not using
         // DHCP.
-        object? enableDhcp = RegKeySystemInterfaces.OpenSubKey(interfaceId)?.GetValue("EnableDHCP");
+        using RegistryKey interfaces = RegKeySystemInterfaces;
+        using RegistryKey? interfaceKey = interfaces.OpenSubKey(interfaceId);
+        object? enableDhcp = interfaceKey?.GetValue("EnableDHCP");
         if (enableDhcp is int i)
         {
             return i == 1;
@@ -62,7 +64,8 @@ public class WindowsNicsReader(ILogger<WindowsNicsReader> logger) : NicsReader(l
 
     protected override IPAddress[] GetStaticallyAssignedDnsServers(string interfaceId)
     {
-        RegistryKey? adapterKey = RegKeySystemInterfaces.OpenSubKey(interfaceId);
+        using RegistryKey interfaces = RegKeySystemInterfaces;
+        using RegistryKey? adapterKey = interfaces.OpenSubKey(interfaceId);
         // Static NameServer entries come before ProfileNameServer entries, and duplicates are
         // kept.
         return RegConcatDnsServers(adapterKey?.GetValue("NameServer")).Concat(RegConcatDnsServers(adapterKey?.GetValue("ProfileNameServer"))).ToArray();
