@@ -55,10 +55,10 @@ public class WindowsNicsReader(ILogger<WindowsNicsReader> logger) : NicsReader(l
 
     protected override bool IsPhysicalNetworkInterface(NetworkInterface ifc)
     {
-        var cardKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\NetworkCards") ?? throw new KeyNotFoundException("Required registry key is missing");
+        using var cardKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\NetworkCards") ?? throw new KeyNotFoundException("Required registry key is missing");
         // Every card subkey must have a ServiceName GUID, or parsing throws. A card list that has
         // none yields false.
-        IEnumerable<Guid> guids = cardKey.GetSubKeyNames().Select(k => cardKey.OpenSubKey(k)!.GetValue("ServiceName")).Select(s => (string) s!).Select(Guid.Parse);
+        IEnumerable<Guid> guids = cardKey.GetSubKeyNames().Select(k => { using RegistryKey card = cardKey.OpenSubKey(k)!; return card.GetValue("ServiceName"); }).Select(s => (string) s!).Select(Guid.Parse);
         return guids.Contains(Guid.Parse(ifc.Id));
     }
 
