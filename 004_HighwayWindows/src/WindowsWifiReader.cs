@@ -16,11 +16,13 @@ public class WindowsWifiReader : WifiReader
 
     protected override SystemWiFiState Read()
     {
+        ServiceController[] services = [];
         try
         {
             // A missing or stopped WLAN service is reported as None, meaning no Wi-Fi, rather than
             // as an error.
-            ServiceController? wlanSvc = ServiceController.GetServices().FirstOrDefault(x => x.ServiceName.Equals("wlansvc", StringComparison.CurrentCultureIgnoreCase));
+            services = ServiceController.GetServices();
+            ServiceController? wlanSvc = services.FirstOrDefault(x => x.ServiceName.Equals("wlansvc", StringComparison.CurrentCultureIgnoreCase));
             if (wlanSvc == null)
             {
                 Logger.LogInformation("This device does not support WiFi. Windows service WLANSVC not found.");
@@ -37,6 +39,11 @@ public class WindowsWifiReader : WifiReader
         {
             Logger.LogError(e, "Unknown error during attempt to read system WiFi state");
             return SystemWiFiState.None;
+        }
+        finally
+        {
+            // Each service controller holds a native handle.
+            foreach (ServiceController service in services) service.Dispose();
         }
 
         try
