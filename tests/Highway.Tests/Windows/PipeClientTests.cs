@@ -33,33 +33,15 @@ public class PipeClientTests
         await using var writer = new StreamWriter(fromServer) { AutoFlush = true };
         var response = client.SendMessageAsync(PipeMessage.HighwayRequest, [PipeMessage.HighwayResponse], 10000);
         var request = await reader.ReadLineAsync().WaitAsync(Timeout);
-        // A request echoed back is not a response and is never delivered; property names bind
-        // whether camelCase or not.
+        // A line that is not JSON is skipped, a request echoed back is not a response and is never
+        // delivered; property names bind whether camelCase or not.
+        await writer.WriteLineAsync("not json");
         await writer.WriteLineAsync("""{"message":9,"clientId":"maple","modifier1":"echo"}""");
         await writer.WriteLineAsync("""{"Message":10,"ClientId":"maple","Modifier1":"127.0.0.1","Modifier2":"8080","Modifier3":""}""");
 
         Assert.Equal("""{"message":9,"clientId":"highway","modifier1":"","modifier2":"","modifier3":""}""", request);
         Assert.Equal(new PipeData(PipeMessage.HighwayResponse, "maple", "127.0.0.1", "8080"), await response.WaitAsync(Timeout));
         Assert.Equal([new PipeData(PipeMessage.HighwayResponse, "maple", "127.0.0.1", "8080")], delivered);
-        Assert.True(await client.StopAsync().WaitAsync(Timeout));
-    }
-
-    [Fact]
-    public async Task ALineThatIsNotJsonIsSkippedAndTheReplyAfterItArrives()
-    {
-        await using var toServer = new NamedPipeServerStream("PipeToMapleLeafServer", PipeDirection.In, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-        await using var fromServer = new NamedPipeServerStream("PipeFromMapleLeafServer", PipeDirection.Out, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-        var connected = Task.WhenAll(toServer.WaitForConnectionAsync(), fromServer.WaitForConnectionAsync());
-        await using var client = new PipeClient(NullLogger<PipeClient>.Instance);
-        await client.StartAsync(10000).WaitAsync(Timeout);
-        await connected.WaitAsync(Timeout);
-
-        await using var writer = new StreamWriter(fromServer) { AutoFlush = true };
-        var response = client.SendMessageAsync(PipeMessage.HighwayRequest, null, 10000);
-        await writer.WriteLineAsync("not json");
-        await writer.WriteLineAsync("""{"Message":10,"ClientId":"maple","Modifier1":"127.0.0.1","Modifier2":"8080","Modifier3":""}""");
-
-        Assert.Equal(new PipeData(PipeMessage.HighwayResponse, "maple", "127.0.0.1", "8080"), await response.WaitAsync(Timeout));
         Assert.True(await client.StopAsync().WaitAsync(Timeout));
     }
 
