@@ -1,5 +1,5 @@
 // Stand-in for the real Highway update server, written for this project so the updater can be run
-// without it. It answers the requests documented at the top of 003_HighwayUpdater/src/UpdateChecker.cs,
+// without it. It answers the requests documented at the top of Highway.Updater/src/UpdateChecker.cs,
 // offering the version and file given on the command line, on loopback only:
 //   dotnet run --project stubs/UpdateServer -- --version 2.0.0 --file path/to/file [--port 8040]
 using System.Net;
