@@ -9,7 +9,7 @@ namespace Highway.Windows;
 
 public class WindowsFilterCheck : FilterCheckBase
 {
-    private PipeClient                  r;
+    private PipeClient                  _pipeClient;
     private const   string              InternetSettings      = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings";
     private const   string              MapleLeaf2Settings    = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\MapleLeaf";
     private const   string              MapleLeaf3Settings    = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\MapleLeaf";
@@ -40,7 +40,7 @@ public class WindowsFilterCheck : FilterCheckBase
     
     public          WindowsFilterCheck(IPingClient pingClient, ITcpClient tcpClient, IHttpClient httpClient, PipeClient pipeClient, ILogger<LazyReaderBase<FilterStatus>> logger) : base(pingClient, tcpClient, httpClient, logger)
     {
-        r = pipeClient;
+        _pipeClient = pipeClient;
     }
 
     private static  string?         GetProxyServer(RegistryKey baseKey)
@@ -93,16 +93,16 @@ public class WindowsFilterCheck : FilterCheckBase
         {
             // Both steps wait up to 4000, and a timeout surfaces as OperationCanceledException.
             // The client is stopped and disposed after each exchange; a later call starts it again.
-            await r.StartAsync(4000);
-            mlData = await r.SendMessageAsync(PipeMessage.HighwayRequest, new [] {PipeMessage.HighwayResponse}, 4000);
-            await r.StopAsync();
-            await r.DisposeAsync();
+            await _pipeClient.StartAsync(4000);
+            mlData = await _pipeClient.SendMessageAsync(PipeMessage.HighwayRequest, new [] {PipeMessage.HighwayResponse}, 4000);
+            await _pipeClient.StopAsync();
+            await _pipeClient.DisposeAsync();
         }
         catch (OperationCanceledException)
         {
             Logger.LogWarning("Connection attempt to MapleLeaf server timed out.");
             // A reply that timed out leaves the client running; stopped, the next call can start it.
-            await r.StopAsync();
+            await _pipeClient.StopAsync();
             return new ProxyRedirectorCheckResult(ProxyRedirectorStatus.NotRunning, MapleLeafDisplayName, null);
         }
         Uri uri = new ($"https://{mlData.Modifier1}:{mlData.Modifier2}");
