@@ -47,8 +47,8 @@ public class WindowsNicsReader(ILogger<WindowsNicsReader> logger) : NicsReader(l
         bool      apipaEnabled  = ifc.Supports(NetworkInterfaceComponent.IPv4) && nicProps.GetIPv4Properties().IsAutomaticPrivateAddressingEnabled;
         // The lease end is computed from the current local time. For example, a lifetime of 3600
         // seconds gives now plus one hour.
-        DateTime? ipLeaseExpire = unicastAddressIpV4 is { DhcpLeaseLifetime: var lifeTime } ? DateTime.Now + TimeSpan.FromSeconds(lifeTime) : (DateTime?) null;
-        var       servers       = nicProps.DhcpServerAddresses as IEnumerable<IPAddress>;
+        DateTime? ipLeaseExpire = unicastAddressIpV4 is { DhcpLeaseLifetime: var lifeTime } ? DateTime.Now + TimeSpan.FromSeconds(lifeTime) : null;
+        var       servers       = nicProps.DhcpServerAddresses;
 
         return new DhcpProperties(hwDhcpEnabled, apipaEnabled, ipLeaseExpire, servers);
     }

@@ -285,7 +285,6 @@ public class PipeClient(ILogger<PipeClient> logger) : IDisposable, IAsyncDisposa
 
                 // This will stop the tight loop
                 await Task.Delay(10, token);
-                msg = null;
             }
         }
         catch (OperationCanceledException)
