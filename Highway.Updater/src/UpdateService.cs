@@ -113,8 +113,8 @@ public class UpdateService
     {
         // Each call replaces _installationHandler, and InstallUpdate acts on whichever handler was
         // built last.
-        string applicationName = _pendingUpdate?.Path ?? "";
-        _installationHandler = new InstallationHandler(applicationName);
+        string installerPath = _pendingUpdate?.Path ?? "";
+        _installationHandler = new InstallationHandler(installerPath);
         return _installationHandler.IsInstallerReady;
     }
 
