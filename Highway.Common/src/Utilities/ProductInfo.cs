@@ -100,7 +100,7 @@ public class ProductInfo
         var company = entryAssembly.GetCustomAttribute<AssemblyCompanyAttribute>();
         var product = entryAssembly.GetCustomAttribute<AssemblyProductAttribute>();
         var copyright = entryAssembly.GetCustomAttribute<AssemblyCopyrightAttribute>();
-        var informattionalVersion = entryAssembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>();
+        var informationalVersion = entryAssembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>();
         // The file version serves as the semantic version.
         var semanticVersion = entryAssembly.GetCustomAttribute<AssemblyFileVersionAttribute>();
         var buildInfo = entryAssembly.GetCustomAttribute<AssemblyBuildInfoAttribute>();
@@ -110,7 +110,7 @@ public class ProductInfo
             description?.Description,
             company?.Company,
             copyright?.Copyright,
-            informattionalVersion?.InformationalVersion,
+            informationalVersion?.InformationalVersion,
             semanticVersion?.Version,
             buildInfo?.BuildTimeStamp,
             buildInfo?.GitBranch,
