@@ -11,13 +11,13 @@ public class ProgressReporter
     private readonly object _lock = new();
     private BackgroundTask _currentTask;
     private int _counter;
-    private int _lastPublishedIncrement;
+    private int _lastPublishedPercent;
     public event EventHandler<ProgressEventArgs>? TaskStatusChanged;
 
     protected void ResetCounters()
     {
         _counter = 0;
-        _lastPublishedIncrement = 0;
+        _lastPublishedPercent = 0;
     }
 
     protected void PublishTaskStarted(BackgroundTask task)
@@ -44,11 +44,11 @@ public class ProgressReporter
         lock (_lock)
         {
             _counter++;
-            var increment = (int)Round(((double)_counter / taskCount) * 100);
-            if (increment > _lastPublishedIncrement)
+            var percent = (int)Round(((double)_counter / taskCount) * 100);
+            if (percent > _lastPublishedPercent)
             {
-                TaskStatusChanged?.Invoke(this, new ProgressEventArgs(_currentTask, increment));
-                _lastPublishedIncrement = increment;
+                TaskStatusChanged?.Invoke(this, new ProgressEventArgs(_currentTask, percent));
+                _lastPublishedPercent = percent;
             }
         }
         return result;
@@ -60,7 +60,7 @@ public class ProgressReporter
     /// </summary>
     protected void CompleteProgress()
     {
-        if (_lastPublishedIncrement < 100)
+        if (_lastPublishedPercent < 100)
             TaskStatusChanged?.Invoke(this, new ProgressEventArgs(_currentTask, 100));
     }
 }
