@@ -29,25 +29,25 @@ public class WanReport(ConnectivityCheckResult checkResult) : TemplateBase("Wan"
     /// <inheritdoc/>
     public override string RenderText()
     {
-        string LanSection = PrintSection("Local network", check.LanStatus.Details);
+        string lanSection = PrintSection("Local network", check.LanStatus.Details);
 
         // Without a local network the internet and email checks have nothing to go through, so the
         // report stops after the LAN section.
         if (!check.LanConnected)
         {
-            return LanSection;
+            return lanSection;
         }
 
-        string WanSection = LanSection + "\r\n" + PrintSection("Internet access", check.WanStatus.Details(check));
+        string wanSection = lanSection + "\r\n" + PrintSection("Internet access", check.WanStatus.Details(check));
 
         // When offline, email and filter sections are left out.
         if (check.Offline)
         {
-            return WanSection;
+            return wanSection;
         }
 
         return $"""
-                {WanSection}
+                {wanSection}
                 {PrintSection("Email services", check.EmailStatus.Details(check))}
                 {(check.HasWebFilter || check.WebPortsBlocked ? PrintSection("Web filtering", check.FilterStatus.Details(check)) : "")}
                 """;
