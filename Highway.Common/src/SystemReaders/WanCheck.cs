@@ -61,8 +61,7 @@ public class WanCheck : LazyReaderBase<IPAddress, WanStatus>
         {
             Logger.LogDebug("Checking captive portal endpoint {url}", endpoint);
 
-            var attempt = await ReportProgress(CheckEndpoint(endpoint), taskCount);
-            result = attempt;
+            result = await ReportProgress(CheckEndpoint(endpoint), taskCount);
 
             // Stop at the first conclusive answer; Unreachable or ServerError falls through to the
             // next endpoint, and the last attempt's status is what gets returned.
@@ -92,11 +91,11 @@ public class WanCheck : LazyReaderBase<IPAddress, WanStatus>
         // Any 2xx-4xx answer means something on the path replied; only an exact 204 counts as the
         // real endpoint, so a 200 login page or a 302 redirect is treated as an intercepting
         // proxy.
-        if (connectResult is int statusCode && statusCode is >= 200 and < 500)
+        if (connectResult is int statusCode && statusCode is >= (int)HttpStatusCode.OK and < (int)HttpStatusCode.InternalServerError)
         {
             return statusCode switch
             {
-                204 => KnownServerStatus.Reachable,
+                (int)HttpStatusCode.NoContent => KnownServerStatus.Reachable,
                 _ => KnownServerStatus.NonSuccessProxyResponse
             };
         }
