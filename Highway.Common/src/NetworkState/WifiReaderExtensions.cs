@@ -51,7 +51,7 @@ namespace Highway.Common.NetworkState
 
         private static Ssid MarkHidden(Ssid network)
         {
-            if (string.IsNullOrEmpty((string)network))
+            if (string.IsNullOrEmpty(network))
             {
                 return new Ssid("(Hidden network)");
             }

@@ -65,9 +65,9 @@ namespace Highway.Common.SystemReaders
                 .OfType<PingReply>()
                 .Where(pingReply => pingReply?.Status == System.Net.NetworkInformation.IPStatus.Success ||
                                     pingReply?.Status == System.Net.NetworkInformation.IPStatus.TimedOut)
-                .ToList();
+                .ToArray();
 
-            return new NetworkScanResult(nic.Id, addresses.ToArray());
+            return new NetworkScanResult(nic.Id, addresses);
         }
     }
 }
