@@ -134,7 +134,7 @@ public class MainWindowVm : ViewModelBase, IFANavigationPageFactory
         {
             // Tabs that are unavailable or time out are skipped, and the remaining items still
             // load.
-            if (!await CheckPageAvailabilityAsync(item!))
+            if (!await CheckPageAvailabilityAsync(item))
             {
                 _logger.LogInformation("Optional page {page} is not available and will be hidden", item.Title);
                 continue;
@@ -162,11 +162,9 @@ public class MainWindowVm : ViewModelBase, IFANavigationPageFactory
         {
             // Plugins get five seconds to answer; after that WaitAsync throws TimeoutException,
             // and the plugin's own task keeps running unobserved.
-            bool available = await item!
+            return await item
                 .CheckPageAvailabilityAsync()
                 .WaitAsync(TimeSpan.FromSeconds(5));
-
-            return available;
         }
         catch (TimeoutException)
         {
