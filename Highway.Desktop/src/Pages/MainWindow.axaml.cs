@@ -102,7 +102,7 @@ public partial class MainWindow : Window
         // Both main and footer items are NavItemVm, so any other type means the menu is set up
         // wrongly.
         var selectedNavItem =
-            NavView.SelectedItem as NavItemVm ?? throw new InvalidCastException("SelectedItem must be a NavbarItemVm");
+            NavView.SelectedItem as NavItemVm ?? throw new InvalidCastException("SelectedItem must be a NavItemVm");
         _viewModel.CurrentNavbarItem = selectedNavItem;
         LoadPage(selectedNavItem.PageControl, e.RecommendedNavigationTransitionInfo);
     }
