@@ -101,13 +101,13 @@ public class InterfaceDetailsPageVm : ViewModelBase, IPageVm
                 rows.Add(new InterfaceDetailRow("Subnet mask:", ipv4SubnetMask.ToString()));
 
         if (isUp)
-            if (nic.GatewayIpAddresses is [var home, ..] gw)
+            if (nic.GatewayIpAddresses is [var firstGateway, ..] gateways)
             {
-                var rest = gw[1..];
-                rows.Add(new InterfaceDetailRow("Default gateway", home.ToString()));
+                var otherGateways = gateways[1..];
+                rows.Add(new InterfaceDetailRow("Default gateway", firstGateway.ToString()));
 
                 // A null label makes extra gateways read as continuation lines under the first.
-                rows.AddRange(rest.Select(x => new InterfaceDetailRow(null, x.ToString())));
+                rows.AddRange(otherGateways.Select(x => new InterfaceDetailRow(null, x.ToString())));
             }
 
         rows.Add(new Separator());
@@ -126,21 +126,21 @@ public class InterfaceDetailsPageVm : ViewModelBase, IPageVm
                 rows.Add(new InterfaceDetailRow("Lease expires:", dhcpLeaseExpires.ToString("f")));
 
         if (isUp)
-            if (nic.DhcpServerAddresses is [var head, ..] rest2)
+            if (nic.DhcpServerAddresses is [var firstDhcpServer, ..] dhcpServers)
             {
-                var tail = rest2[1..];
-                rows.Add(new InterfaceDetailRow("DHCP server", head.ToString()));
+                var otherDhcpServers = dhcpServers[1..];
+                rows.Add(new InterfaceDetailRow("DHCP server", firstDhcpServer.ToString()));
 
-                rows.AddRange(tail.Select(x => new InterfaceDetailRow(null, x.ToString())));
+                rows.AddRange(otherDhcpServers.Select(x => new InterfaceDetailRow(null, x.ToString())));
             }
 
         if (isUp)
-            if (nic.DnsServerAddresses is [var dnsFirst, ..] dnsRest)
+            if (nic.DnsServerAddresses is [var firstDnsServer, ..] dnsServers)
             {
-                var tail = dnsRest[1..];
-                rows.Add(new InterfaceDetailRow("DNS server(s)", dnsFirst.ToString()));
+                var otherDnsServers = dnsServers[1..];
+                rows.Add(new InterfaceDetailRow("DNS server(s)", firstDnsServer.ToString()));
 
-                rows.AddRange(tail.Select(x => new InterfaceDetailRow(null, x.ToString())));
+                rows.AddRange(otherDnsServers.Select(x => new InterfaceDetailRow(null, x.ToString())));
             }
 
         return new IpConfigReport(nic.Name, rows.ToArray());

@@ -122,22 +122,22 @@ public class NetworkScannerPageVm : ViewModelBase, IPageVm
 
         // The first address of each list gets the label and the rest get a null label, so they
         // render as continuation rows under it; empty lists add no rows.
-        if (nic.GatewayIpAddresses is [var first, .. var rest])
+        if (nic.GatewayIpAddresses is [var firstGateway, .. var otherGateways])
         {
-            sourceCollection.Add(new InterfaceDetailRow("Default gateway", first.ToString()));
-            sourceCollection.AddRange(rest.Select(x => new InterfaceDetailRow(null, x.ToString())));
+            sourceCollection.Add(new InterfaceDetailRow("Default gateway", firstGateway.ToString()));
+            sourceCollection.AddRange(otherGateways.Select(x => new InterfaceDetailRow(null, x.ToString())));
         }
 
-        if (nic.DhcpServerAddresses is [var first2, .. var rest2])
+        if (nic.DhcpServerAddresses is [var firstDhcpServer, .. var otherDhcpServers])
         {
-            sourceCollection.Add(new InterfaceDetailRow("DHCP server", first2.ToString()));
-            sourceCollection.AddRange(rest2.Select(x => new InterfaceDetailRow(null, x.ToString())));
+            sourceCollection.Add(new InterfaceDetailRow("DHCP server", firstDhcpServer.ToString()));
+            sourceCollection.AddRange(otherDhcpServers.Select(x => new InterfaceDetailRow(null, x.ToString())));
         }
 
-        if (nic.DnsServerAddresses is [var first3, .. var rest3])
+        if (nic.DnsServerAddresses is [var firstDnsServer, .. var otherDnsServers])
         {
-            sourceCollection.Add(new InterfaceDetailRow("DNS server(s)", first3.ToString()));
-            sourceCollection.AddRange(rest3.Select(x => new InterfaceDetailRow(null, x.ToString())));
+            sourceCollection.Add(new InterfaceDetailRow("DNS server(s)", firstDnsServer.ToString()));
+            sourceCollection.AddRange(otherDnsServers.Select(x => new InterfaceDetailRow(null, x.ToString())));
         }
 
         return sourceCollection.ToObservableCollection();
