@@ -90,7 +90,7 @@ public class NetworkScannerPageVm : ViewModelBase, IPageVm
         // Clearing the previous result disables the email command while a new scan is in flight.
         NetworkScanResult = null!;
 
-        var nic = CurrentInterface.Nic!;
+        var nic = CurrentInterface.Nic;
         // A failed scan has shown its error and yields the default result; the page goes back to
         // Pending instead of reading the missing result.
         var (_, scanResult) = await this.Try(
@@ -102,8 +102,8 @@ public class NetworkScannerPageVm : ViewModelBase, IPageVm
             return;
         }
 
-        NetworkScanResult = scanResult!;
-        NetworkName = CurrentInterface.NetworkName!;
+        NetworkScanResult = scanResult;
+        NetworkName = CurrentInterface.NetworkName;
         NetworkDetails = GetNetworkDetails(nic);
         NetworkIpAddressItems = NetworkScanResult.ValidAddresses
             .Select(MapAddressItem(nic))
