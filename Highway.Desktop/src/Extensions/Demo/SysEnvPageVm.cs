@@ -11,7 +11,7 @@ namespace Highway.Desktop.Extensions.Demo;
 
 public class SysEnvPageVm : ViewModelBase, IPageVm
 {
-    private readonly ILogger<InterfaceDetailsPageVm> _logger;
+    private readonly ILogger<SysEnvPageVm> _logger;
 
     [Reactive]
     public ObservableCollection<SysEnvItem> UserVariables { get; set; } = new();
@@ -23,7 +23,7 @@ public class SysEnvPageVm : ViewModelBase, IPageVm
 
     public ReactiveCommand<Unit, Unit> EmailReportCommand { get; }
 
-    public SysEnvPageVm( ILogger<InterfaceDetailsPageVm> logger )
+    public SysEnvPageVm( ILogger<SysEnvPageVm> logger )
         : base(logger)
     {
         _logger = logger;
