@@ -167,8 +167,8 @@ public class SettingsPageVm : ViewModelBase
 			if (retry)
 			{
 				// Recording Failed before the retry lets the retried check show a success info bar
-				// if it finds no update or an update. Line 149 then overwrites this once the retry
-				// returns.
+				// if it finds no update or an update. The assignment at the end of this method then
+				// overwrites this once the retry returns.
 				_lastCheckStatus = CheckStatus;
 				await CheckUpdate();
 			}
