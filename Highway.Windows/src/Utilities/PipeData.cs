@@ -13,7 +13,7 @@ public record PipeData(PipeMessage Message, string ClientId, string Modifier1 = 
     /// <summary>
     /// Used when requests and responses are logged.
     /// </summary>
-    public override string ToString() => $"{{ Message: {Message}, CLientId: {ClientId}, Modifier1: {Modifier1}, Modifier2: {Modifier2}, Modifier3: {Modifier3} }}";
+    public override string ToString() => $"{{ Message: {Message}, ClientId: {ClientId}, Modifier1: {Modifier1}, Modifier2: {Modifier2}, Modifier3: {Modifier3} }}";
 }
 
 /// <summary>
